@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using FirstFloor.ModernUI.Windows.Navigation;
+namespace SSDScopeApp
+{
+    /// <summary>
+    /// HWPurgePage.xaml 的互動邏輯
+    /// </summary>
+    public partial class HWPurgePage : UserControl
+    {
+
+        /// <summary>
+        /// InitializeComponent builds the XAML tree, including the HWPurgeCapacity frame.
+        /// </summary>
+        public HWPurgePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

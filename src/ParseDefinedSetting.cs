@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace SSDScopeApp
+{
+    class ParseDefinedSetting
+    {
+        public ParseDefinedSetting()
+        {
+
+        }
+    }
+}

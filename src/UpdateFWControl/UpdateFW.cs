@@ -1,0 +1,276 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Windows;
+using System.Net.NetworkInformation;
+
+namespace UpdateFWControl
+{
+    class UpdateFW
+    {
+        public string msgFWavailable { get; set; }
+
+        public string OpenURL( string str_WO )
+        {
+            if (!NetworkInterface.GetIsNetworkAvailable())
+            {
+                return "";
+            }
+
+            string url;
+            string sHtml = "";
+
+            url = "http://www.product-portal.example/wono/" + str_WO + "/";
+            try
+            {
+                WebRequest request = WebRequest.Create(url);
+                request.Method = "GET";
+                WebResponse response = request.GetResponse();
+                StreamReader reader = new StreamReader(response.GetResponseStream());
+                sHtml = reader.ReadToEnd();
+                reader.Close();
+                response.Close();
+            }
+            catch
+            {
+                return "";
+            }
+            return sHtml;
+        }
+
+        public bool Download(string FWDownloadURL, string FWDownloadPath)
+        {
+            Common.Common_Function f = new Common.Common_Function();
+            int nLen = 0;
+            bool bFind = false;
+            string str_name = "";
+            string str_decade = FWDownloadURL;
+            int nStrLen = str_decade.Length;
+
+            try
+            {
+                if (!f.Find_Substring(str_decade, "http"))
+                {
+                    return false;
+                }
+
+                for (int i = nStrLen; !bFind && i > 0; --i)
+                {
+                    if ( str_decade.Substring(i-1, 1) == "/")
+                    {
+                        str_name = str_decade.Substring(i, nLen);
+                        break;
+                    }
+                    else
+                    {
+                        nLen++;
+                    }
+                }
+
+                // Download file, or log the error
+                HttpWebRequest WebReq = (HttpWebRequest)WebRequest.Create(str_decade);
+                HttpWebResponse WebResponse = (HttpWebResponse)WebReq.GetResponse();
+                 long fileSize = WebResponse.ContentLength;
+                long DownloadedBytes = 0;
+                Stream WebStream = WebResponse.GetResponseStream();
+                byte[] downBuffer = new byte[8192];
+
+                FileStream fs = new FileStream(FWDownloadPath+str_name,FileMode.Create,FileAccess.Write);
+
+                int iByteSize = 0;
+                do
+                {
+                    iByteSize = WebStream.Read(downBuffer, 0, downBuffer.Length);
+
+                    if (iByteSize > 0)
+                    {
+                        fs.Write(downBuffer, 0, iByteSize);
+                        DownloadedBytes += iByteSize;
+                    }
+
+                } while (iByteSize > 0);
+
+                fs.Close();
+                WebResponse.Close();
+            }
+            catch(Exception ex)
+            {
+                f.writeLog(ex.ToString());
+                return false;
+            }
+
+            return true;
+        }
+
+        public bool update_FW(string diskSN, string diskFW, string modelName, bool isNVMeDrive, ref string FWDownloadURL)
+        {
+            Common.Common_Function f = new Common.Common_Function();
+            string str_read_Number = diskSN;
+            string str_ini_Number = "";
+            string str_real_Number = diskFW;
+
+            string str_modelName = modelName;
+            string str_encoder = "";
+            string[] tokens = null;
+            string DownLoadURL;
+            int nLen = 0;
+
+            str_ini_Number = "initial";
+
+            str_read_Number = str_read_Number.Trim();
+            nLen = str_read_Number.Length;
+
+            str_encoder = str_read_Number.Substring(0, 1);
+            string str_encoder2 = str_read_Number.Substring(1, 1);
+
+            if ((nLen == 12) && (str_encoder == "0") && (str_encoder2 == "0")) //eg.008146(JM)
+            {
+                str_ini_Number = str_read_Number.Substring(2, 6);
+            }
+            else if (nLen == 12) //eg.ED8379(Kinsus)
+            {
+                str_ini_Number = str_read_Number.Substring(0, 6);
+            }
+            else if (nLen == 20) //eg.FA1234YW820GT0000028	
+            {
+                if (str_modelName == "TS64GSSD720" || str_modelName == "TS128GSSD720" || str_modelName == "TS256GSSD720" || str_modelName == "TS512GSSD720" ||
+                             str_modelName == "TS64GSSD320" || str_modelName == "TS128GSSD320" || str_modelName == "TS256GSSD320" ||
+                             str_modelName == "TS64GMSA720" || str_modelName == "TS128GMSA720" || str_modelName == "TS256GMSA720")
+                {
+                    str_ini_Number = str_read_Number.Substring(0, 6);
+                }
+                else
+                {
+                    str_ini_Number = str_read_Number.Substring(8, 6);
+                }
+            }
+            else if (nLen == 10) //eg.4T1036020051100130
+            {
+                str_ini_Number = str_read_Number.Substring(0, 6);
+            }
+
+            string str_HTML = OpenURL(str_ini_Number);
+
+            if (str_HTML == "")
+            {
+                return false;
+            }
+
+            int nIndex = f.Find_Index(str_HTML, "P/N=");
+
+            if (nIndex == -1)
+            {
+                return false;
+            }
+
+            str_HTML = str_HTML.Replace("<br>", "&");
+
+            tokens = str_HTML.Split('&');
+
+            nIndex = f.Find_Index(tokens[3], "=");
+
+            string str_Right = "";
+
+            str_Right = tokens[3].Remove(0, nIndex + 1);
+
+            if ((str_Right == str_real_Number) || (str_Right == ""))
+            {
+                return false;
+            }
+            else
+            {
+                int pNewFW, pCurrFW;
+                int i, j;
+
+                //for NVMe disk version compare.
+ 
+                if (str_real_Number.ToUpper().Contains("SVN"))
+                {
+                    pNewFW = Convert.ToInt32(str_Right.Substring(3, 3));
+                    pCurrFW = Convert.ToInt32(str_real_Number.Substring(3, 3));
+                    char[] char_FW = str_Right.Substring(5, 1).ToCharArray();
+                    char[] char_FW2 = str_real_Number.Substring(5, 1).ToCharArray();
+                    if (str_real_Number.Length > 6 && str_Right.Length > 6)
+                    {
+                        char_FW = str_Right.Substring(6, 1).ToCharArray();
+                        char_FW2 = str_real_Number.Substring(6, 1).ToCharArray();
+                    }
+
+                    if (pNewFW < pCurrFW)
+                    {
+                        return false;
+                    }
+                    if (pNewFW == pCurrFW && str_real_Number.Length > 6 && str_Right.Length > 6)
+                    {
+                        if (char_FW[0] < char_FW2[0] || char_FW[0] == char_FW2[0])
+                        {
+                            return false;
+                        }
+                    }
+
+                }
+                else
+                {
+                    string[] serverDiskFW = str_Right.Split('.');
+                    string[] localDiskFW = str_real_Number.Split('.');
+
+                    int decidingLength = 0;
+                    bool hasBigger = false;
+                    for (i = 0; i < localDiskFW.Length; i++)
+                    {
+                        char[] char_FW = serverDiskFW[i].ToCharArray();
+                        char[] char_FW2 = localDiskFW[i].ToCharArray();
+                        if (str_Right.Length < str_real_Number.Length)
+                        {
+                            decidingLength = serverDiskFW[i].Length;
+                        }
+                        else
+                        {
+                            decidingLength = localDiskFW[i].Length;
+                        }
+                        for (j = 0; j < decidingLength; j++)
+                        {
+                            if (char_FW[j] < char_FW2[j])
+                            {
+                                return false;
+                            }
+                            if (char_FW[j] > char_FW2[j])
+                            {
+                                hasBigger = true;
+                                break;
+                            }
+                        }
+                        if (hasBigger)
+                        {
+                            break;
+                        }
+                    }
+
+                    if (str_Right.Length == str_real_Number.Length && hasBigger == false)
+                    {
+                        return false;
+                    }
+
+                    if (hasBigger == false && str_real_Number.Length > str_Right.Length)
+                    {
+                        return false;
+                    }
+        		}
+
+                nIndex = f.Find_Index(tokens[4], "=");
+                DownLoadURL = tokens[4].Remove(0, nIndex + 1);
+
+                if ( !f.Find_Substring( DownLoadURL, "http"))
+                {
+                    return false;
+                }
+                else
+                {
+                    FWDownloadURL = DownLoadURL;
+
+                    return true;
+                }
+            }
+        }
+    }//end class
+}
