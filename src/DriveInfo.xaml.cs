@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using SSDScopeApp.DevStruct;
 
 namespace SSDScopeApp
 {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using SSDScopeApp.Common;
 using SSDScopeApp.Ini;
-using CurrentPattern;
 using FirstFloor.ModernUI.Windows.Controls;
 
 namespace SSDScopeApp

@@ -22,7 +22,6 @@ using System.Windows.Threading;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using System.Management;
-using Base;
 using System.Net.NetworkInformation;
 
 namespace SSDScopeApp {

@@ -1,12 +1,10 @@
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.Expression.Drawing.Core;
 using Microsoft.Expression.Shapes;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using RoboSharp;
-using RoboSharp.Interfaces;
 using RoboSharp.Results;
 using System;
 using System.Collections.Generic;

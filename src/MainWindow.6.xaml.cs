@@ -20,7 +20,6 @@ namespace SSDScopeApp
     using System.Security.Principal;
     using Control = System.Windows.Controls.Control;
     using MahApps.Metro.Controls;
-    using MahApps.Metro.Controls.Dialogs;
     using System.Drawing;
     using RoboSharp;
     using Microsoft.Win32.TaskScheduler;
@@ -28,7 +27,6 @@ namespace SSDScopeApp
     using System.Windows.Forms;
     using FontAwesome.WPF;
     using static Helper.RaidHelper;
-    using SQLite;
     using System.Windows.Shell;
     using System.Windows.Media.Effects;
     using Microsoft.AppCenter.Crashes;

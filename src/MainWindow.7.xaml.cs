@@ -1,4 +1,3 @@
-using FontAwesome;
 using System;
 using System.IO;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using System.IO;
 using System.Diagnostics;

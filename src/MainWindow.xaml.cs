@@ -17,12 +17,11 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using RoboSharp;
 using TSDeviceInfoLib;
+using static Helper.RaidHelper;
 using Microsoft.Win32.TaskScheduler;
 using System.Windows.Forms;
 using MahApps.Metro.Controls;
 using System.Xml.XPath;
-using SQLite;
-using SQLite.Extensions;
 
 #endregion <<引用 Using >>
 

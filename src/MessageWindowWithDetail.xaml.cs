@@ -1,12 +1,10 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Newtonsoft.Json;
 using System.IO.Compression;
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
 using TSDeviceInfoLib;
-using static SSDScopeApp.SmartInfo;
 
 namespace SSDScopeApp
 {

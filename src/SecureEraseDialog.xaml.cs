@@ -7,9 +7,7 @@ using System.Windows.Threading;
 using System.IO;
 using System.Diagnostics;
 using System.Windows.Interop;
-using MahApps;
 using MahApps.Metro.Controls;
-using MahApps.Metro;
 using System.Reflection;
 
 

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using FirstFloor.ModernUI.Presentation;
 using SSDScopeApp.Resources;
-using SSDScopeApp.SMART;
-using SSDScopeApp.Clone;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.ComponentModel;

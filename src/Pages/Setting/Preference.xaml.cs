@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using FirstFloor.ModernUI.Presentation;
-using SSDScopeApp.Modern;
 using System.Windows.Threading;
-using DriveDetector;
 using System.Reflection;
 
 namespace SSDScopeApp.Pages.Setting

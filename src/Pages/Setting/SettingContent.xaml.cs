@@ -1,9 +1,7 @@
-using DriveDetector;
 using FirstFloor.ModernUI.Presentation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SSDScopeApp.Modern;
 
 namespace SSDScopeApp.Pages.Setting
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using FirstFloor.ModernUI.Presentation;
-using SSDScopeApp.Modern;
 using System.Windows.Threading;
-using DriveDetector;
 
 namespace SSDScopeApp.Pages.Setting
 {
