@@ -44,7 +44,8 @@ namespace SSDScopeApp
             smartWin.Owner = this;
             smartWin.smartRefreshBtn.Click += smartWindowRefresh_Clicked;
             smartWin.closeSmartBtn.Click += smartWindowClose_Clicked;
-            fwUpdateWin.closeFWUpdateBtn.Click += fwUpdateWindowClose_Clicked;
+            if (fwUpdateWin != null)
+                fwUpdateWin.closeFWUpdateBtn.Click += fwUpdateWindowClose_Clicked;
 
             Style style1 = new Style();
             style1.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, System.Windows.TextAlignment.Center));

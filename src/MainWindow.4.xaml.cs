@@ -89,7 +89,7 @@ namespace SSDScopeApp
                                 Height = 35,
                                 VerticalAlignment = VerticalAlignment.Bottom,
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                                Child = new Label()
+                                Child = new System.Windows.Controls.Label()
                                 {
                                     Background = (Brush)bc.ConvertFromString("#FDFEFE"),
                                     Content = tb,
@@ -487,7 +487,7 @@ namespace SSDScopeApp
                         BorderThickness = new System.Windows.Thickness(0.5),
                         Height = 35,
                         VerticalAlignment = VerticalAlignment.Bottom,
-                        Child = new Label()
+                        Child = new System.Windows.Controls.Label()
                         {
                             Background = (Brush)bc.ConvertFromString("#FDFEFE"),
                             Content = tb,
@@ -534,7 +534,7 @@ namespace SSDScopeApp
                     BorderThickness = new System.Windows.Thickness(0.5),
                     Height = 35,
                     VerticalAlignment = VerticalAlignment.Bottom,
-                    Child = new Label()
+                    Child = new System.Windows.Controls.Label()
                     {
                         Background = (Brush)bc.ConvertFromString("#FDFEFE"),
                         Content = tb,

@@ -183,7 +183,7 @@ namespace SSDScopeApp
                 scanComplete = true;
 
             }
-            Utilities.CloseHandle(hDisk);
+            Utilities.closeHandle(hDisk);
             return true;
         }
 
@@ -397,7 +397,7 @@ namespace SSDScopeApp
         }
         private void DownloadProgressCallback(object sender, DownloadProgressChangedEventArgs e)
         {
-            Dispatcher.Invoke(new Action(() => {
+            Dispatcher.Invoke(new System.Action(() => {
 
                 DownloadProgressBar.Value = e.ProgressPercentage;
                 DownloadProgressText.Text = e.ProgressPercentage.ToString() + "%";
@@ -405,7 +405,7 @@ namespace SSDScopeApp
         }
         private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            Dispatcher.Invoke(new Action(() => {
+            Dispatcher.Invoke(new System.Action(() => {
                 DownloadText.Text = SSDScopeApp.Resources.Resources.making_usb;
             }));
         }

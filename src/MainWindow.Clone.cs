@@ -323,13 +323,13 @@ namespace SSDScopeApp
                     + " " + (ExtendDisk.IsChecked == true ? 1 : 0));
 
                 // 클로닝을 수행하는 동안 다시 클로닝 버튼이 눌리지 않도록 버튼 비활성화
-                target_list.Dispatcher.Invoke(new Action(() =>
+                target_list.Dispatcher.Invoke(new System.Action(() =>
                 {
                     target_list.IsEnabled = false;
                     OSonly.IsEnabled = false;
                     ExtendDisk.IsEnabled = false;
                 }), DispatcherPriority.Background);
-                StopCloneBtn.Dispatcher.Invoke(new Action(() =>
+                StopCloneBtn.Dispatcher.Invoke(new System.Action(() =>
                 {
                     StopCloneBtn.Visibility = Visibility.Visible;
                     StopCloneBtn.IsEnabled = true;
@@ -563,7 +563,7 @@ namespace SSDScopeApp
             // the spinner is hidden.
             if (success1 & success2 & success3 & success4)
             {
-                OSonly.Dispatcher.Invoke(new Action(() =>
+                OSonly.Dispatcher.Invoke(new System.Action(() =>
                 {
                     OSonly.IsChecked = false;
                     OSonly.IsEnabled = true;
@@ -621,7 +621,7 @@ namespace SSDScopeApp
                     {
                         if (destSizeF - extendSize >= 0)
                         {
-                            OSonly.Dispatcher.Invoke(new Action(() =>
+                            OSonly.Dispatcher.Invoke(new System.Action(() =>
                             {
                                 OSonly.IsChecked = true;
                                 OSonly.IsEnabled = false;
@@ -714,7 +714,7 @@ namespace SSDScopeApp
                 retryCnt = Convert.ToInt32(e.Result);
                 try
                 {
-                    target_list.Dispatcher.Invoke(new Action(() =>
+                    target_list.Dispatcher.Invoke(new System.Action(() =>
                     {
                         // Clearing at the start of every attempt removes entries that a failed
                         // attempt added only partly.
@@ -775,7 +775,7 @@ namespace SSDScopeApp
                                 }
 
                                 // Drive 정보를 리스트에 추가
-                                target_list.Dispatcher.Invoke(new Action(() =>
+                                target_list.Dispatcher.Invoke(new System.Action(() =>
                                 {
                                     ComboBoxItem item = new ComboBoxItem();
                                     // Tag keeps the raw drive info with the commas trimmed.

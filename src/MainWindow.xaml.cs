@@ -878,7 +878,7 @@ namespace SSDScopeApp
 
                 // TotalSize throws for drives that are not ready, so IsReady must be checked
                 // first. TryAdd keeps the first size seen for each drive letter.
-                foreach (DriveInfo d in DriveInfo.GetDrives())
+                foreach (System.IO.DriveInfo d in System.IO.DriveInfo.GetDrives())
                 {
                     if (d.IsReady == true && d.DriveType == DriveType.Removable)
                     {

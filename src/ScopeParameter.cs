@@ -17,66 +17,6 @@ using SSDScopeApp.Pages;
 namespace SSDScopeApp
 {
     /// <summary>
-    /// Category names used to group usage events.
-    /// </summary>
-    public static class Category
-    {
-        public static string Function_Use = "Function Use";
-        public static string Setting = "Setting";
-        public static string View = "View";
-        public static string OSVersion = "User OS Version";
-    }
-
-    /// <summary>
-    /// Action names sent together with a Category; the display text is the value, so a rename
-    /// changes reported data.
-    /// </summary>
-    public static class Action
-    {
-        public static string Func_SMART = "Watch SMART";
-        public static string Func_Performance = "Performance Test";
-        public static string Func_EraseFull = "Full Erase";
-        public static string Func_EraseForce = "Force Erase";
-        public static string Func_ScanQuick = "Quick Scan";
-        public static string Func_ScanFull = "Full Scan";
-        public static string Func_SystemClone = "System Clone";
-        public static string Func_FWUpgrade = "FW Upgrade";
-        public static string Func_Refresh = "Refresh";
-        public static string Set_TrimON = "Trim ON";
-        public static string Set_TrimOFF = "Trim OFF";
-        public static string Set_StartMinON = "Min at Start ON";
-        public static string Set_StartMinOFF = "Min at Start OFF";
-        public static string Set_StartUpON = "Run Start up ON";
-        public static string Set_StartUpOFF = "Run Start up OFF";
-        public static string View_Status = "Status View";
-        public static string View_Tool = "Tool View";
-        public static string View_SysClone = "System Clone View";
-        public static string View_FWUpdrage = "FW Upgrade View";
-        public static string View_Setting = "Setting View";
-        public static string View_About = "About View";
-        public static string View_Help = "Help View";
-        public static string ViewMarket = "Market View";
-        public static string View_MarketStatus = "Market Status View";
-        public static string OS_Ver_Win7 = "Windows 7";
-        public static string OS_Ver_Win8 = "Windows 8";
-        public static string OS_Ver_Win8_1 = "Windows 8.1";
-        public static string OS_Ver_Win10 = "Windows 10";
-    }
-
-    /// <summary>
-    /// Labels for the system clone options.
-    /// </summary>
-    public static class Label
-    {
-        public static string Func_SystemClone_OS = "Clone OS Only";
-        public static string Func_SystemClone_Ext = "Clone Extend Disk";
-        public static string Func_SystemClone_OSExt = "Clone OS and Extend";
-    }
-}
-
-namespace SSDScopeApp
-{
-    /// <summary>
     /// Application-wide state shared by all pages and threads, without any locking.
     /// </summary>
     public class global_var

@@ -91,7 +91,7 @@ namespace SSDScopeApp
         }
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern IntPtr CreateFile(
+        internal static extern IntPtr CreateFile(
             string lpFileName,
             uint dwDesiredAccess,
             uint dwShareMode,
@@ -112,7 +112,7 @@ namespace SSDScopeApp
             IntPtr lpOverlapped);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
+        internal static extern bool CloseHandle(IntPtr hObject);
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern int GetLastError();

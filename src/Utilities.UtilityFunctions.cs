@@ -895,4 +895,27 @@ namespace SSDScopeApp
         }
 
     }
+
+    /// <summary>
+    /// UtilityFunctions' registry and OS helpers for callers that use them statically.
+    /// </summary>
+    static class common
+    {
+        private static readonly UtilityFunctions utilityFunctions = new UtilityFunctions();
+
+        public static object getRegistryValue(string key)
+        {
+            return utilityFunctions.getRegistryValue(key);
+        }
+
+        public static void setRegistryValue(string key, object value)
+        {
+            utilityFunctions.setRegistryValue(key, value);
+        }
+
+        public static string OSVerInfo()
+        {
+            return utilityFunctions.OSVerInfo();
+        }
+    }
 }

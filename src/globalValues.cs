@@ -6,6 +6,14 @@ namespace SSDScopeApp
     public class globalValues
     {
         public static GoogleTracker Gtracker;
+        public static GoogleTracker_GA4 GA4tracker;
+        /// <summary>
+        /// Parameters of the next GA4 event; trackEventAsync sends and clears them, so it is a field
+        /// passed by ref.
+        /// </summary>
+        public static Dictionary<string, string> parameters = new Dictionary<string, string>();
+        public static XmlInfo XMLInfo = new XmlInfo();
+        public static string APPVersion = string.Empty;
         public static bool statusPageLoading_flag = false;
         public static bool isOtherProcessing = false;
         public static string xmlPath = string.Empty;

@@ -91,6 +91,11 @@ namespace TSDeviceInfoLib
     public class SCSIDevice : Device
     {
         public SCSIDevice(string phyDrive) : base(phyDrive) { }
+
+        public bool GetSMARTThresholdBuffer(IntPtr handle, ref byte[] thresholdBuffer)
+        {
+            return false;
+        }
     }
 
     public class NVMeDevice : Device
