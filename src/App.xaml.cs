@@ -16,6 +16,10 @@ namespace SSDScopeApp
 
             AppCenter.Start("00000000-0000-0000-0000-000000000000",
                    typeof(Analytics), typeof(Crashes));
+
+            // MainWindow builds its window in code, so it is started here.
+            MainWindow = new MainWindow();
+            MainWindow.Show();
         }
     }
 }

@@ -3,9 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -180,29 +178,14 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// Reads the model from an identify buffer, laid out as ATA (words 27-46, bytes swapped)
-        /// or as NVMe (bytes 24-63), and looks for a model of the XML's standard or customized
-        /// list in it. The matching list entry is returned in matchModelName.
+        /// True when the identify buffer, read as ATA or as NVMe data, names a model of the XML's
+        /// standard or customized list; that model is returned in matchModelName.
         /// </summary>
         private bool CheckTSModelName(byte[] idBuffer, XmlInfo xmlInfo, ref string matchModelName)
         {
-            string ataModel = string.Empty;
-            for (int i = 0; i < 20; i++)
-            {
-                ataModel += Encoding.Default.GetString(idBuffer, 54 + (i * 2 + 1), 1) + Encoding.Default.GetString(idBuffer, 54 + (i * 2), 1);
-            }
-            string nvmeModel = Encoding.ASCII.GetString(idBuffer, 24, 40);
-
-            foreach (string product in xmlInfo.standardProductList.Concat(xmlInfo.customizedProductList))
-            {
-                if (!string.IsNullOrEmpty(product) && (ataModel.Contains(product) || nvmeModel.Contains(product)))
-                {
-                    matchModelName = product;
-                    return true;
-                }
-            }
-            Utilities.writeLog_DeviceDetect("###Model \"" + ataModel.Replace("\0", "").Trim() + "\" / \"" + nvmeModel.Replace("\0", "").Trim() + "\" not in list");
-            return false;
+            Common.Common_Function commonFunction = new Common.Common_Function();
+            return commonFunction.CheckCmdAndFilterProduct(idBuffer, null, xmlInfo.standardProductList, xmlInfo.customizedProductList, ref matchModelName)
+                || commonFunction.NVME_CheckCmdAndFilterProduct(idBuffer, null, xmlInfo.standardProductList, xmlInfo.customizedProductList, ref matchModelName);
         }
 
         /// <summary>
@@ -295,11 +278,9 @@ namespace SSDScopeApp
         /// </summary>
         private void ToolsTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (toolTabPage == ToolTabPage.scan && !ScanDiskBW.IsBusy)
+            if (toolTabPage == ToolTabPage.scan)
             {
-                scanPerText.Text = "0%";
-                scanPerBar.Value = 0;
-                enbaleScanBtn(true);
+                ToolGrid_scan_Loaded(null, null);
             }
             else if (toolTabPage == ToolTabPage.erase)
             {

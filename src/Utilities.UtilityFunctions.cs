@@ -99,7 +99,7 @@ namespace SSDScopeApp
             string str = Call_External_Execution(exename, arg);
         }
 
-        private string Call_External_Execution(string exename, string arg, string workingDir = "", string pathResult = "")
+        public string Call_External_Execution(string exename, string arg, string workingDir = "", string pathResult = "")
         {
             string result = string.Empty;
             using (Process myProcess = new Process())
@@ -137,7 +137,7 @@ namespace SSDScopeApp
             return result;
         }
 
-        private int Find_Index(string source, string sub)
+        public int Find_Index(string source, string sub)
         {
             int Ix = source.IndexOf(sub, StringComparison.OrdinalIgnoreCase);
             return Ix;

@@ -24,6 +24,29 @@ namespace SSDScopeApp.Tests
         }
 
         [Fact]
+        public void IdentifyDataIsMatchedAgainstTheSupportedModels()
+        {
+            Common.Common_Function common = new Common.Common_Function();
+            string[] standard = { "SSD230S", null };
+            string[] customized = { "CUS100" };
+            string model = string.Empty;
+
+            byte[] ata = new byte[512];
+            string ataModel = "TS256GSSD230S";
+            for (int i = 0; i < ataModel.Length; i++) ata[54 + (i ^ 1)] = (byte)ataModel[i];   // two characters a word, swapped
+            Assert.True(common.CheckCmdAndFilterProduct(ata, null, standard, customized, ref model));
+            Assert.Equal("TS256GSSD230S", model);
+
+            byte[] nvme = new byte[4096];
+            System.Text.Encoding.ASCII.GetBytes("TS1TCUS100").CopyTo(nvme, 24);
+            Assert.True(common.NVME_CheckCmdAndFilterProduct(nvme, null, standard, customized, ref model));
+            Assert.Equal("TS1TCUS100", model);
+
+            Assert.False(common.NVME_CheckCmdAndFilterProduct(ata, null, standard, customized, ref model));
+            Assert.False(common.CheckCmdAndFilterProduct(new byte[512], null, new[] { "" }, customized, ref model));
+        }
+
+        [Fact]
         public void NVMeSmartTableIsDecodedFromTheBuffer()
         {
             byte[] buffer = new byte[512];
