@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI.Windows.Navigation;
 using SSDScopeApp.Resources;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +12,6 @@ using static SSDScopeApp.Resources.Resources;
 using static SSDScopeApp.global_var;
 using System.Management;
 using Label = System.Windows.Controls.Label;
-using Window = FirstFloor.ModernUI.Windows.Controls.ModernWindow;
 
 namespace SSDScopeApp
 {

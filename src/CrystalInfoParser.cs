@@ -8,9 +8,7 @@ using System.Windows;
 using System.Management; //for Management Object
 using System.Reflection; //for embedded
 using ATA;
-using SCSI;
 using NVME;
-using Stream;
 using Common;
 using System.Threading;
 using FirstFloor.ModernUI.Presentation;
@@ -33,6 +31,10 @@ namespace SSDScopeApp
             // parser is built.
             AppPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             DiskInfoDict = new Dictionary<string, CrystalDiskInfo>();
+            // The disk report exported beside the tool is read first; drives it does not list are
+            // then probed directly.
+            m_fileName = AppPath + (Environment.Is64BitOperatingSystem ? "\\CDI\\DiskInfoX64.txt" : "\\CDI\\DiskInfo.txt");
+            DoParsing(m_fileName);
             GetCDIIgnoreProduct();
         }
 

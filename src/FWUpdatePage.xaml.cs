@@ -46,10 +46,10 @@ namespace SSDScopeApp
             // This runs after every layout pass, so the panel follows the flag's current value.
             if (global_var.statusPageLoadingFlag)
             {
-                Dispatcher.Invoke(new Action(() => { FWUpdate.loadingPanel.Visibility = Visibility.Visible; }));
+                Dispatcher.Invoke(new System.Action(() => { FWUpdate.loadingPanel.Visibility = Visibility.Visible; }));
             }
             else {
-                Dispatcher.Invoke(new Action(() => { FWUpdate.loadingPanel.Visibility = Visibility.Hidden; }));
+                Dispatcher.Invoke(new System.Action(() => { FWUpdate.loadingPanel.Visibility = Visibility.Hidden; }));
             }
         }
 
@@ -66,7 +66,7 @@ namespace SSDScopeApp
                     // Invoke blocks until the UI thread has run the lambda, so i is read before
                     // the loop advances it; a queued call could see a later i, even 12, past the
                     // array end.
-                    Dispatcher.Invoke(new Action(() => { FWUpdate.loadingPanelImg.Source = loadingAnimateAry[i]; })); //non-UI에서 UI 사용하기 위함.
+                    Dispatcher.Invoke(new System.Action(() => { FWUpdate.loadingPanelImg.Source = loadingAnimateAry[i]; })); //non-UI에서 UI 사용하기 위함.
 
                     // 50 ms per frame gives one 600 ms cycle over the 12 frames.
                     System.Threading.Thread.Sleep(50);

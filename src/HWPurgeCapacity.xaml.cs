@@ -6,8 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using SSDScopeApp.Common;
-using SSDScopeApp.Ini;
 using FirstFloor.ModernUI.Windows.Controls;
 
 namespace SSDScopeApp
@@ -211,7 +209,7 @@ namespace SSDScopeApp
             String DestinationFile = "";
             int BurnNumber;
 
-            DriveInfo e = new DriveInfo(logical_disk);
+            System.IO.DriveInfo e = new System.IO.DriveInfo(logical_disk);
             // One file fewer than fits in the share of free space. For example, 40,000,000,000
             // bytes free at 3% with 100 MB files gives 1.2e9 / 104,857,600 = 11, minus 1 = 10
             // files. A count of zero or less writes nothing.

@@ -1,4 +1,3 @@
-using FirstFloor.ModernUI.Windows.Navigation;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -116,6 +116,7 @@ namespace SSDScopeApp
             globalValues.APPVersion = getAppVersion();
             globalValues.GA4tracker = new GoogleTracker_GA4();
             globalValues.Gtracker = new GoogleTracker(globalValues.GA4tracker);
+            global_var.Gtracker = globalValues.Gtracker;
 
             object temperatureMode = common.getRegistryValue("TemperatureMode");
             isCelsiusMode = temperatureMode == null || temperatureMode.ToString() != "Fahrenheit";

@@ -4,7 +4,6 @@ using System.Management;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using FirstFloor.ModernUI.Windows.Navigation;
 using System.Timers;
 
 namespace SSDScopeApp

@@ -292,7 +292,7 @@ namespace SSDScopeApp
 
                         if(str_controller == "")
                         {
-                            global_var.str_controller = getDrvInfo.GetNVMeCTL_SCSI(select_disk_temp);
+                            str_controller = getDrvInfo.GetNVMeCTL_SCSI(select_disk_temp);
                         }
 
                         if(str_SupportInterface=="")

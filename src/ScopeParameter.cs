@@ -180,7 +180,7 @@ namespace SSDScopeApp
         public static string[] FW_UID = new string[16];
 
         //Notification timer
-        public static System.Windows.Forms.Timer notift_timer = new System.Windows.Forms.Timer();
+        public static System.Windows.Forms.Timer notift_timer;
 
         /// <summary>
         /// Three slots each; index i in before pairs with index i in after.

@@ -403,7 +403,7 @@ namespace SSDScopeApp
         public static (bool success, string driveLetter) GetAvailableDriveLetter()
         {
             // Only the first character of each root is kept, e.g. 'C' from "C:\".
-            var usedLetters = new HashSet<char>(DriveInfo.GetDrives().Select(d => d.Name[0]));
+            var usedLetters = new HashSet<char>(System.IO.DriveInfo.GetDrives().Select(d => d.Name[0]));
 
             // The search starts at D, so A to C are never offered. Returns (false, "") when D to Z
             // are all taken.

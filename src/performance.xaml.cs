@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Management.Instrumentation;
 using Common;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI.Windows.Converters;
 
 namespace SSDScopeApp
 {

@@ -6,7 +6,7 @@ using Microsoft.AppCenter.Crashes;
 
 namespace PCIE_Information
 {
-    public static class PCIe_Info
+    public class PCIe_Info
     {
         //for SSD scan
         private const uint DIF_PROPERTYCHANGE = 18;
@@ -106,7 +106,17 @@ namespace PCIE_Information
                 string subtarget = antecedent.Substring(antecedent.IndexOf(begin) + begin.Length);
                 subtarget = subtarget.Replace("\n", "").Replace("\"", "");
 
+                ReadLinkSpeed(subtarget, ref currSpec, ref currLinkWidth, ref maxSpec, ref maxLinkWidth);
+            }
+        }
 
+        /// <summary>
+        /// Reads the PCIe link speed and width properties of the storage controller whose device
+        /// instance ID is given (WMI form, with doubled backslashes).
+        /// </summary>
+        private static void ReadLinkSpeed(string subtarget, ref string currSpec, ref string currLinkWidth, ref string maxSpec, ref string maxLinkWidth)
+        {
+            {
                 IntPtr info = IntPtr.Zero;
                 SP_DEVINFO_DATA devdata;
                 Guid diskClassGuid = new Guid("4D36E97B-E325-11CE-BFC1-08002BE10318");
@@ -166,6 +176,40 @@ namespace PCIE_Information
                     Crashes.TrackError(e);
                 }
             }
+        }
+
+        /// <summary>
+        /// The device instance ID of the PCI device at a bus, device and function; empty when
+        /// there is none.
+        /// </summary>
+        public string getPCIeDeviceInfo(uint bus, uint device, uint function)
+        {
+            string location = "PCI bus " + bus + ", device " + device + ", function " + function;
+            ManagementObjectSearcher drivers = new ManagementObjectSearcher("root\\CIMV2", "SELECT DeviceID, Location FROM Win32_PnPSignedDriver");
+            foreach (ManagementObject driver in drivers.Get())
+            {
+                if (driver["Location"] != null && driver["Location"].ToString() == location && driver["DeviceID"] != null)
+                {
+                    return driver["DeviceID"].ToString();
+                }
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// The PCIe link of a device as "Gen3 x4": the most it supports and what it runs at now.
+        /// Left as they are when the link cannot be read.
+        /// </summary>
+        public void getPCIeTransferRate(string deviceInstanceId, ref string supportInterface, ref string currentInterface)
+        {
+            if (string.IsNullOrEmpty(deviceInstanceId)) return;
+
+            string currSpec = string.Empty, currWidth = string.Empty, maxSpec = string.Empty, maxWidth = string.Empty;
+            ReadLinkSpeed(deviceInstanceId, ref currSpec, ref currWidth, ref maxSpec, ref maxWidth);
+            if (!string.IsNullOrEmpty(maxSpec) && maxSpec != "--")
+                supportInterface = "Gen" + maxSpec + " x" + maxWidth;
+            if (!string.IsNullOrEmpty(currSpec) && currSpec != "--")
+                currentInterface = "Gen" + currSpec + " x" + currWidth;
         }
 
         private static void CheckError(string message, int lasterror = -1)

@@ -362,6 +362,7 @@ namespace SSDScopeApp.Pages
                         }
                         common.writeProcessLog("GetDriveInfo_DoWork() - getDrvInfo.Parse_PCIeDiskData() Done\n");
                     }
+                    global_var.gPN = global_var.str_model;
 
                     global_var.GetSettingFlag = getDrvInfo.DefinedSetting(global_var.str_controller, global_var.str_FW, global_var.xmlData,
                         global_var.str_model, global_var.buf_smart,

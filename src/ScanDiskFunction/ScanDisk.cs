@@ -13,6 +13,29 @@ namespace ScanDiskFunction
         ATAClass ata = new ATAClass();
 
         /// <summary>
+        /// 128 sectors (64 KiB) a read, the size the pass-through read always transfers.
+        /// </summary>
+        public const int SectorsPerRead = 128;
+
+        /// <summary>
+        /// Reads the drive from LBA 0 to maxLBA, every step-th block of SectorsPerRead sectors,
+        /// through SCSI ATA pass-through for USB drives. Returns 0 when every read passed (or the
+        /// scan was stopped), else the first failed read's code (-3 drive fault).
+        /// </summary>
+        public int ScanDrive(IntPtr handle, ulong maxLBA, ulong step, bool viaSCSI, Func<bool> stopRequested, Action<int> reportProgress)
+        {
+            byte[] buffer = new byte[512 * SectorsPerRead];
+            for (ulong lba = 0; lba < maxLBA; lba += SectorsPerRead * step)
+            {
+                if (stopRequested()) return 0;
+                int result = viaSCSI ? ScsiReadDMA(handle, lba, buffer, (ulong)buffer.Length) : ReadDMA(handle, lba, buffer, (ulong)buffer.Length);
+                if (result != 0) return result;
+                reportProgress((int)(lba * 100 / maxLBA));
+            }
+            return 0;
+        }
+
+        /// <summary>
         /// Issues ATA READ DMA (0xC8) in 28-bit LBA mode. The count register is a byte, so
         /// BufferSize / 512 must be between 1 and 255 sectors; 256 sectors would wrap to 0. Only
         /// the low 24 bits of LBA are sent.

@@ -76,13 +76,14 @@ namespace SSDScopeApp.Tests
             AddAttribute(buffer, 0, 0xC2, 40);
             AddAttribute(buffer, 1, 0x09, 1234);
             AddAttribute(buffer, 2, 0xA9, 97);
+            AddAttribute(buffer, 3, 0xA7, 150);
             string controller = "SM2258";
             List<SMARTItem> items = new List<SMARTItem>();
 
             XmlParsingClass.ParseDiskSMART(@"\\.\PHYSICALDRIVE0", InterfaceType.SATA, false, ref controller, "S0T1", "SSD230S",
                 buffer, new XmlInfo { xmlContent = ModelXml.Text }, ref items);
 
-            Assert.Equal(new[] { "1234", "97", "40" }, new[] { items[0].content, items[1].content, items[2].content });
+            Assert.Equal(new[] { "1234", "97", "40", "150" }, items.ConvertAll(item => item.content));
         }
 
         [Fact]
@@ -129,7 +130,7 @@ namespace SSDScopeApp.Tests
             Assert.Equal(-1, Compare("3.10", "4.0"));
         }
 
-        private static void AddAttribute(byte[] buffer, int index, byte id, int raw)
+        internal static void AddAttribute(byte[] buffer, int index, byte id, int raw)
         {
             int offset = 2 + index * 12;
             buffer[offset] = id;

@@ -25,7 +25,7 @@ namespace SSDScopeApp.Tests
             "<FWSetting><UID>S0</UID><UID>T1</UID></FWSetting>" +
             "<Each-CTL>" +
             "<CTL name=\"SM2258\"><FW ver=\"Default\"><SmartTable><attribute>0x09,Power-On Hours</attribute>" +
-            "<attribute>0xA9,Remaining Life</attribute><attribute>0xC2,Temperature</attribute></SmartTable><Erase><Type>SE</Type></Erase></FW></CTL>" +
+            "<attribute>0xA9,Remaining Life</attribute><attribute>0xC2,Temperature</attribute><attribute>0xA7,Average Erase Count</attribute></SmartTable><Erase><Type>SE</Type></Erase></FW></CTL>" +
             "<CTL name=\"NVMECTL\"><FW ver=\"Default\"><SmartTable>" + NVMeTable + "</SmartTable><Erase><Type>Format</Type></Erase></FW></CTL>" +
             "</Each-CTL></SSD>";
     }

@@ -20,7 +20,7 @@ namespace SSDScopeApp.Tests
             string[] smart = null;
             string erase = "";
             Assert.True(parser.GetFunctionalData("SM2258", "S0T1", ref smart, ref erase, ModelXml.Text));
-            Assert.Equal(new[] { "0x09,Power-On Hours", "0xA9,Remaining Life", "0xC2,Temperature" }, smart);
+            Assert.Equal(new[] { "0x09,Power-On Hours", "0xA9,Remaining Life", "0xC2,Temperature", "0xA7,Average Erase Count" }, smart);
             Assert.Equal("SE", erase);
         }
     }
