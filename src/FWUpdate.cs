@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Microsoft.AppCenter.Crashes;
 using System.Globalization;
 using System.Threading;
+using System.Configuration;
 
 namespace SSDScopeApp
 {
@@ -45,6 +46,9 @@ namespace SSDScopeApp
 
     public static class FWUpdate
     {
+        /// <summary>Base address of the firmware service (setting FWServiceURL).</summary>
+        public static string FWServiceURL = ConfigurationManager.AppSettings["FWServiceURL"] ?? "https://api.fwservice.example/";
+
         public static bool update_FW(string diskSN, string diskFW, string modelName, ref string fwFileName, ref string targetFW)
         {
 
@@ -144,7 +148,7 @@ namespace SSDScopeApp
 
                 try
                 {
-                    str_source = webClient.DownloadString("https://api.fwservice.example/v1/ssd/fw/" + str_WO + "?version=" + dev_fw);
+                    str_source = webClient.DownloadString(FWServiceURL + "v1/ssd/fw/" + str_WO + "?version=" + dev_fw);
                 }
                 catch (Exception e)
                 {

@@ -193,7 +193,7 @@ namespace SSDScopeApp
 
                 try
                 {
-                    str_first = webClient.UploadString("https://api.fwservice.example/ssd/s3/presigned-url", jsonString);
+                    str_first = webClient.UploadString(FWUpdate.FWServiceURL + "ssd/s3/presigned-url", jsonString);
                 }
                 catch (Exception ex)
                 {

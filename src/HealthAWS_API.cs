@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.IO;
 using System.Text;
+using System.Configuration;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -14,7 +15,11 @@ namespace SSDScopeApp
     /// </summary>
     class HealthAWS_API
     {
-        public static string AWS_URL = "https://api.galvoniacloud.example/scope/";
+        public static string AWS_URL = ConfigurationManager.AppSettings["CloudApiURL"] ?? "https://api.galvoniacloud.example/scope/";
+
+        /// <summary>The host ConnectionExists connects to (settings ConnectionCheckHost and ConnectionCheckPort).</summary>
+        public static string ConnectionCheckHost = ConfigurationManager.AppSettings["ConnectionCheckHost"] ?? "www.google.com";
+        public static int ConnectionCheckPort = int.Parse(ConfigurationManager.AppSettings["ConnectionCheckPort"] ?? "80");
 
 
 
@@ -146,7 +151,7 @@ namespace SSDScopeApp
 
             try
             {
-                var client = new System.Net.Sockets.TcpClient("www.google.com", 80);
+                var client = new System.Net.Sockets.TcpClient(ConnectionCheckHost, ConnectionCheckPort);
                 client.Close();
                 return true;
             }

@@ -23,7 +23,7 @@ namespace ParseXml
             try
             {
 
-                textReader = new XmlTextReader("http://www.product-portal.example/files/software/ini.xml");
+                textReader = new XmlTextReader(UpdateFWControl.UpdateFW.ProductPortalURL + "files/software/ini.xml");
                 textReader.XmlResolver = null;
 
                 // Read until end of file

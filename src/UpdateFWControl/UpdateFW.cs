@@ -8,6 +8,9 @@ namespace UpdateFWControl
 {
     class UpdateFW
     {
+        /// <summary>Base address of the product portal (setting ProductPortalURL).</summary>
+        public static string ProductPortalURL = System.Configuration.ConfigurationManager.AppSettings["ProductPortalURL"] ?? "http://www.product-portal.example/";
+
         public string msgFWavailable { get; set; }
 
         public string OpenURL( string str_WO )
@@ -20,7 +23,7 @@ namespace UpdateFWControl
             string url;
             string sHtml = "";
 
-            url = "http://www.product-portal.example/wono/" + str_WO + "/";
+            url = ProductPortalURL + "wono/" + str_WO + "/";
             try
             {
                 WebRequest request = WebRequest.Create(url);
