@@ -36,6 +36,11 @@ namespace SSDScopeApp
         /// The flags below are static and shared by every request in the loop.
         /// </summary>
         private static int receive_flag = 0;
+        /// <summary>
+        /// Set by the chunk that starts a database answer, so the chunks after it go to the same
+        /// file.
+        /// </summary>
+        private static bool receivingDB = false;
 
         /// <summary>
         /// These paths sit next to the executing assembly; temp_database_path and
@@ -109,8 +114,9 @@ namespace SSDScopeApp
                             break;
                     }
                     
-                    IPAddress ipAddress = IPAddress.Parse("203.0.113.85");
-                    IPEndPoint remoteEP = new IPEndPoint(ipAddress, 8085);
+                    // The server address and port may be given on the command line.
+                    IPAddress ipAddress = IPAddress.Parse(args.Length > 0 ? args[0] : "203.0.113.85");
+                    IPEndPoint remoteEP = new IPEndPoint(ipAddress, args.Length > 1 ? Convert.ToInt32(args[1]) : 8085);
 
                     // Create a TCP/IP socket.  
                     Socket client = new Socket(AddressFamily.InterNetwork,
@@ -133,6 +139,8 @@ namespace SSDScopeApp
                         Send(client, send_commend);
 
                         // Receive the response from the remote device.  
+                        receiveDone.Reset();
+                        receivingDB = false;
                         Receive(client);
                         // Waits until a zero-byte read, meaning the server closed the connection.
                         receiveDone.WaitOne();
@@ -314,16 +322,16 @@ namespace SSDScopeApp
             // process end receive bytes
             if (bytesRead > 0)
             {
-                // The test is run on every chunk, so only chunks starting with the SQLite header
-                // are written; later parts of a large database fall into the text branch.
+                // A chunk starting with the SQLite header begins a database answer; the chunks
+                // after it belong to the same file.
                 bool isDB = isSQLDatabase(state.Buffer);
                
-                if (isDB)
+                if (isDB || receivingDB)
                 {
+                    receivingDB = true;
 
-                    // An existing temp file is appended to, so data from an earlier run stays in
-                    // front of the new bytes.
-                    if (!File.Exists(temp_database_path))
+                    // The header chunk starts a new file; later chunks are appended to it.
+                    if (isDB)
                     {
                         // Create the file.  
                         bWrite = new BinaryWriter(File.Open(temp_database_path, FileMode.Create));
