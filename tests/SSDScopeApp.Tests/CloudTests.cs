@@ -140,7 +140,7 @@ namespace SSDScopeApp.Tests
         }
 
         [Fact]
-        public void ServerDownMeansNoUpdateAndNoRecords()
+        public void ServerDownMeansNoFirmwareAndNoUpdate()
         {
             CloudServerFixture.PointAt("http://127.0.0.1:" + CloudServerFixture.FreePort() + "/");
             string fileName = "", version = "", newToolVersion = "", releaseNote = "";
