@@ -37,7 +37,6 @@ namespace RoboSharp
     public class ProcessedFileInfo
     {
         public FileClassType FileClassType { get; set; }
-        public string FileClass { get; set; }
         public string Name { get; set; }
         public long Size { get; set; }
     }
@@ -179,7 +178,6 @@ namespace RoboSharp
             string fileClass = fields.Length > 2 ? fields[0].Trim() : string.Empty;
             ProcessedFileInfo processed = new ProcessedFileInfo
             {
-                FileClass = fileClass,
                 FileClassType = isDirectory ? (fileClass.StartsWith("*EXTRA") ? FileClassType.ExtraDir : FileClassType.NewDir) : FileClassType.File,
                 Name = name,
                 Size = isDirectory ? 0 : number

@@ -41,10 +41,7 @@ namespace TSDeviceInfoLib
     {
         protected Device(string phyDrive)
         {
-            PhyDrive = phyDrive;
         }
-
-        public string PhyDrive { get; }
 
         public virtual bool GetIDBuffer(IntPtr handle, ref byte[] idBuffer)
         {
