@@ -254,13 +254,13 @@ namespace SSDScopeApp
             }
             else
             {
-                globalValues.isOtherProcessing = true;
                 PhysicalDriveNum = Convert.ToInt16(GetPhysicalDrive(currenDrive.Substring(0, 1) + ":").Substring(GetPhysicalDrive(currenDrive.Substring(0, 1) + ":").Length - 1));
                 DestinationPath = (string)comboBox_diskletter.SelectedItem;
                 globalValues.Gtracker.trackEventAsync("Function Use", "Secure Erase", null, null);
                 MessageWindow w = new MessageWindow(SSDScopeApp.Resources.Resources.secure_erase, SSDScopeApp.Resources.Resources.backup_usb_data, SSDScopeApp.Resources.Resources.yes, SSDScopeApp.Resources.Resources.no);
                 w.btn1.Click += (ss, ee) =>
                 {
+                    globalValues.isOtherProcessing = true;
                     comboBox_diskletter.IsEnabled = false;
                     DownloadBtn.IsEnabled = false;
                     isEraseDownloadBtnEnabled = false;
@@ -358,6 +358,7 @@ namespace SSDScopeApp
             catch (System.Exception ex)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                e.Result = false;
             }
 
         }
@@ -380,6 +381,7 @@ namespace SSDScopeApp
                 DownloadText.Visibility = System.Windows.Visibility.Hidden;
                 DownloadText.Text = SSDScopeApp.Resources.Resources.making_usb;
                 lockTab(true);
+                globalValues.isOtherProcessing = false;
             }
             else
             {

@@ -232,28 +232,31 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// The drive's native maximum LBA (READ NATIVE MAX ADDRESS), which over-provisioning sets
-        /// the user capacity against; 0 when the drive does not answer.
+        /// The drive's native maximum LBA (READ NATIVE MAX ADDRESS EXT, 48-bit), which
+        /// over-provisioning sets the user capacity against; 0 when the drive does not answer.
+        /// The drive answers in the first task file: status, LBA bytes 0-2; the second (the
+        /// previous registers) holds LBA bytes 3-5.
         /// </summary>
         private ulong getOriginalLBA(IntPtr diskHandle)
         {
             TaskFile command = new TaskFile();
             TaskFile result = new TaskFile();
             command.Devic_Register = 0x40;
-            command.Command = 0xF8;
+            command.Command = 0x27;
             byte[] noData = new byte[0];
 
             bool isSuccess;
             if (Environment.Is64BitOperatingSystem)
-                isSuccess = new ATA64Device("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, false, true);
+                isSuccess = new ATA64Device("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, true, true);
             else
-                isSuccess = new ATADevice("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, false, true);
+                isSuccess = new ATADevice("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, true, true);
 
-            if (!isSuccess || (result.Command & 0x01) == 0x01)
+            if (!isSuccess || (command.Command & 0x01) == 0x01)
                 return 0;
 
-            return ((ulong)(result.Devic_Register & 0x0F) << 24) | ((ulong)result.Cylinder_High_Register << 16)
-                | ((ulong)result.Cylinder_Low_Register << 8) | result.Sector_Number_Register;
+            return ((ulong)result.Cylinder_High_Register << 40) | ((ulong)result.Cylinder_Low_Register << 32)
+                | ((ulong)result.Sector_Number_Register << 24) | ((ulong)command.Cylinder_High_Register << 16)
+                | ((ulong)command.Cylinder_Low_Register << 8) | command.Sector_Number_Register;
         }
 
         private void bgFWCheck()

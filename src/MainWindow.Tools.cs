@@ -60,7 +60,7 @@ namespace SSDScopeApp
         #region scan disk
         private void ToolGrid_scan_Loaded(object sender, RoutedEventArgs e)
         {
-            if (ScanDiskBW.IsBusy)
+            if (ScanDiskBW.IsBusy || SpeedTestBW.IsBusy)
                 return;
             scan_img.Visibility = Visibility.Visible;
             scan_gif.Visibility = Visibility.Collapsed;
@@ -125,7 +125,9 @@ namespace SSDScopeApp
             CrystalDiskMark.SpeedTest speedTest = new CrystalDiskMark.SpeedTest();
             if (device.phyDrive == "RAID" || !speedTest.initPT(device.phyDrive))
             {
-                MessageWindow w = new MessageWindow(SSDScopeApp.Resources.Resources.performance, SSDScopeApp.Resources.Resources.msg_partition_need_more_space_for_test, "", "OK");
+                // As on the performance page: a display name without "(" lists no partition.
+                MessageWindow w = new MessageWindow(SSDScopeApp.Resources.Resources.performance, device.displayName.Contains("(")
+                    ? SSDScopeApp.Resources.Resources.msg_partition_need_more_space_for_test : SSDScopeApp.Resources.Resources.msg_create_partition_test, "", "OK");
                 w.Owner = this;
                 w.ShowDialog();
                 return;
@@ -140,9 +142,15 @@ namespace SSDScopeApp
             SeqWriteText.Text = SSDScopeApp.Resources.Resources.sequentialWrite;
             SeqReadSpeed.Text = SeqWriteSpeed.Text = RanReadSpeed.Text = RanWriteSpeed.Text = "0 MB/s";
 
-            // ATA drives get the queue-depth-32 sequential runs.
-            bool isATA = Utilities.GetInterfaceProp(device.deviceInterface).Interface != "NVME";
+            // Every drive but a USB (or UASP) one gets the queue-depth-32 sequential runs, as
+            // DrvInfo.checkATAProtocol decides; their interface text is "USB...".
+            bool isATA = !device.supportInterface.Contains("USB");
             SpeedTestBW.RunWorkerAsync(new object[] { speedTest, isATA });
+            if (isATA)
+            {
+                SeqReadText.Text += "(Q32T1)";
+                SeqWriteText.Text += "(Q32T1)";
+            }
         }
 
         /// <summary>
@@ -233,7 +241,7 @@ namespace SSDScopeApp
 
         /// <summary>
         /// Sets the drive's maximum LBA to the native maximum less the spare share (SET MAX
-        /// ADDRESS, kept over power cycles). The result is whether the drive took it.
+        /// ADDRESS EXT, 48-bit, kept over power cycles). The result is whether the drive took it.
         /// </summary>
         private void OPBW_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -255,15 +263,18 @@ namespace SSDScopeApp
                     command.Sector_Number_Register = (byte)(newMaxLBA & 0xFF);
                     command.Cylinder_Low_Register = (byte)((newMaxLBA >> 8) & 0xFF);
                     command.Cylinder_High_Register = (byte)((newMaxLBA >> 16) & 0xFF);
-                    command.Devic_Register = (byte)(0x40 | ((newMaxLBA >> 24) & 0x0F));
-                    command.Command = 0xF9;
+                    result.Sector_Number_Register = (byte)((newMaxLBA >> 24) & 0xFF);
+                    result.Cylinder_Low_Register = (byte)((newMaxLBA >> 32) & 0xFF);
+                    result.Cylinder_High_Register = (byte)((newMaxLBA >> 40) & 0xFF);
+                    command.Devic_Register = 0x40;
+                    command.Command = 0x37;
                     byte[] noData = new byte[0];
 
                     if (Environment.Is64BitOperatingSystem)
-                        isSuccess = new ATA64Device("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, false, true);
+                        isSuccess = new ATA64Device("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, true, true);
                     else
-                        isSuccess = new ATADevice("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, false, true);
-                    isSuccess = isSuccess && (result.Command & 0x01) == 0;
+                        isSuccess = new ATADevice("").SendATACommand(diskHandle, ref command, ref result, 0, ref noData, false, false, true, true);
+                    isSuccess = isSuccess && (command.Command & 0x01) == 0;
                 }
             }
             finally

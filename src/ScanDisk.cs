@@ -37,12 +37,12 @@ namespace SSDScopeApp
             // Count is one byte: BufferSize should be a multiple of 512 and at most 255 sectors;
             // 256 sectors (128 KiB) truncates to 0.
             CurATA_TF.Count = (byte)(BufferSize / 512);
-            // Only the low 24 bits of LBA are placed here; with the device register at 0x40 (LBA
-            // mode, top nibble zero), reachable sectors end at 16,777,215.
+            // LBA bits 0-23 go in these registers and bits 24-27 in the device register's low
+            // nibble, beside 0x40 (LBA mode), so reachable sectors end at 268,435,455.
             CurATA_TF.Sector_Number_Register = (byte)(LBA & 0x000000FF);
             CurATA_TF.Cylinder_Low_Register = (byte)((LBA & 0x0000FF00) >> 8);
             CurATA_TF.Cylinder_High_Register = (byte)((LBA & 0x00FF0000) >> 16);
-            CurATA_TF.Devic_Register = (byte)0x40;
+            CurATA_TF.Devic_Register = (byte)(0x40 | ((LBA >> 24) & 0x0F));
             // 0xC8 is the 28-bit READ DMA command.
             CurATA_TF.Command = (byte)0xC8;
             CurATA_TF.Reserved = 0x00;

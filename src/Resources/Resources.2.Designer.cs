@@ -754,9 +754,9 @@ namespace SSDScopeApp.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A minimum of 4GB of space is neccessary to create a bootable USB. 
+        ///   Looks up a localized string similar to The USB drive must not be larger than 32GB to create a bootable USB.
         ///
-        ///Please insert a larger USB and try agiain..
+        ///Please insert a smaller USB and try again..
         /// </summary>
         public static string must_small_than_32G {
             get {

@@ -37,8 +37,8 @@ namespace ScanDiskFunction
 
         /// <summary>
         /// Issues ATA READ DMA (0xC8) in 28-bit LBA mode. The count register is a byte, so
-        /// BufferSize / 512 must be between 1 and 255 sectors; 256 sectors would wrap to 0. Only
-        /// the low 24 bits of LBA are sent.
+        /// BufferSize / 512 must be between 1 and 255 sectors; 256 sectors would wrap to 0. LBA
+        /// bits 24-27 go in the device register's low nibble.
         /// </summary>
         public int ReadDMA(IntPtr handle, ulong LBA, byte[] DataBuffer, ulong BufferSize)
         {
@@ -54,7 +54,7 @@ namespace ScanDiskFunction
             tf.Sector_Number_Register = (byte)(LBA & 0xff);
             tf.Cylinder_Low_Register = (byte)((LBA >> 8) & 0xff);
             tf.Cylinder_High_Register = (byte)((LBA >> 16) & 0xff);
-            tf.Devic_Register = (byte)(0x40);
+            tf.Devic_Register = (byte)(0x40 | ((LBA >> 24) & 0x0F));
             //CMD 0xC8 = Read DMA;0xCA = Write DMA;0xEC = Device Identify
             tf.Command = (byte)(0xC8);
             tf.Reserved = 0;
@@ -111,7 +111,7 @@ namespace ScanDiskFunction
             cmd[10] = (byte)((LBA >> 8) & 0xff);
             cmd[11] = 0x00;
             cmd[12] = (byte)((LBA >> 16) & 0xff);           
-            cmd[13] = (byte)0x40;  
+            cmd[13] = (byte)(0x40 | ((LBA >> 24) & 0x0F));
             cmd[14] = (byte)0xC8;            
             cmd[15] = 0x00;
 
