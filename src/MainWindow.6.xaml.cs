@@ -45,8 +45,8 @@ namespace SSDScopeApp
 	{
         /// <summary>
         /// Named after the assembly's code base, so every copy started from the same file opens the
-        /// same system-wide mutex. Initial ownership is requested, but this constructor does not
-        /// report whether it was granted. Being static, it is created the first time MainWindow is
+        /// same system-wide mutex. Initial ownership is requested; MainWindow's constructor checks
+        /// whether it was granted. Being static, it is created the first time MainWindow is
         /// touched.
         /// </summary>
         private static readonly Mutex mutex = new Mutex(true, Assembly.GetExecutingAssembly().GetName().CodeBase);

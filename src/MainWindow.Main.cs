@@ -105,6 +105,13 @@ namespace SSDScopeApp
 
         public MainWindow()
         {
+            // Only the copy that owns the mutex runs; another copy says so and ends.
+            if (!mutex.WaitOne(TimeSpan.Zero, true))
+            {
+                new MessageWindow(SSDScopeApp.Resources.Resources.information, SSDScopeApp.Resources.Resources.msg_already_running, "", "OK").ShowDialog();
+                System.Environment.Exit(System.Environment.ExitCode);
+            }
+
             InitializeComponent();
 
             // The model XML sits beside the executable; it is decrypted with the key and its
@@ -143,11 +150,14 @@ namespace SSDScopeApp
             aboutWindow = new AboutWindow();
             settingWindow = new SettingWindow();
             // The setting window is hidden, not closed, when its close button is pressed; its
-            // choices are applied then.
+            // choices are applied then. The title bar's close hides both windows too, so they
+            // can be shown again.
             settingWindow.IsVisibleChanged += (s, e) =>
             {
                 if (!settingWindow.IsVisible) settingWindowClosed(s, EventArgs.Empty);
             };
+            settingWindow.Closing += (s, e) => { e.Cancel = true; settingWindow.Hide(); };
+            aboutWindow.Closing += (s, e) => { e.Cancel = true; aboutWindow.Hide(); };
 
             healthNotifyTimer = new DispatcherTimer();
             healthNotifyTimer.Interval = TimeSpan.FromHours(1);
@@ -190,29 +200,12 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// SATA speeds from the identify data: word 76 bits 1-3 are the generations the drive
-        /// supports (the highest is shown), word 77 bits 1-3 the one negotiated now.
+        /// The supported and current interface of a SATA drive by DrvInfo's rule: a PORTABLE or
+        /// ESD model is "USB"; otherwise word 76 gives SATA-3/2/1 and word 77 the current SATA-N.
         /// </summary>
         private void getInterfaces(string phyDrive, string modelName, string controller, byte[] idBuffer, ref string supportInterface, ref string currentInterface)
         {
-            string[] sataSpeeds = { string.Empty, "SATA 1.5Gb/s", "SATA 3.0Gb/s", "SATA 6.0Gb/s" };
-            int capabilities = idBuffer[152] | (idBuffer[153] << 8);
-            int negotiated = ((idBuffer[154] | (idBuffer[155] << 8)) >> 1) & 0x07;
-
-            if (capabilities != 0xFFFF)
-            {
-                for (int gen = 3; gen >= 1; gen--)
-                {
-                    if ((capabilities & (1 << gen)) != 0)
-                    {
-                        supportInterface = sataSpeeds[gen];
-                        break;
-                    }
-                }
-            }
-            if (negotiated >= 1 && negotiated <= 3)
-                currentInterface = sataSpeeds[negotiated];
-
+            new GetDriveInfo.DrvInfo().Parse_Interface(modelName, idBuffer, ref supportInterface, ref currentInterface);
             Utilities.writeLog_DeviceDetect(phyDrive + " " + modelName + " (" + controller + "): " + supportInterface + " / " + currentInterface);
         }
 

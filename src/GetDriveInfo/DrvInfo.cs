@@ -205,6 +205,54 @@ namespace GetDriveInfo
         }
 
         /// <summary>
+        /// The supported and current interface of an ATA identify table (obj) and its model.
+        /// </summary>
+        public void Parse_Interface(string str_model, byte[] obj, ref string str_SupportInterface, ref string str_CurrentInterface)
+        {
+            /*
+            * Interface
+            * WORD#76 bit3:SATA 3;bit2:SATA 2;bit1:SATA 1
+            */
+            str_SupportInterface = "";
+            // A model name containing PORTABLE or ESD is labelled USB, and the identify words are
+            // not read.
+            if (str_model.ToUpper().Contains("PORTABLE") || str_model.ToUpper().Contains("ESD"))
+            {
+                str_SupportInterface = "USB";
+                str_CurrentInterface = "USB";
+            }
+            else
+            {
+                byte Support = 0x08;
+                // Byte 152 is the low byte of word 76. Bits are tested from bit 3 down, so the
+                // highest supported generation wins. If none of bits 1–3 is set, the string stays
+                // empty.
+                if ((obj[152] & Support) > 0)
+                {
+                    str_SupportInterface = "SATA-3";
+                }
+                else if ((obj[152] & (Support >> 1)) > 0)
+                {
+                    str_SupportInterface = "SATA-2";
+                }
+                else if ((obj[152] & (Support >> 2)) > 0)
+                {
+                    str_SupportInterface = "SATA-1";
+                }
+                common.writeProcessLog("Parse_DiskData() - Support Interface : " + str_SupportInterface + "\n");
+                /* current transfer rate
+                * bit1= SATA 1 Active;bit2= SATA 2 Active;bit3= SATA3 Active
+                */
+                str_CurrentInterface = "";
+                byte Current = 0x06;
+                // Bits 1–2 of byte 154, shifted down, become the number. For example, 0x06 gives
+                // (0x06 & 0x06) >> 1 = 3, so "SATA-3"; 0x04 gives "SATA-2"; 0x00 gives "SATA-0".
+                str_CurrentInterface = "SATA-" + ((obj[154] & Current) >> 1);
+                common.writeProcessLog("Parse_DiskData() - Current Interface : " + str_CurrentInterface + "\n");
+            }
+        }
+
+        /// <summary>
         /// 解析ID TABLE
         /// </summary>
         /// <param name="phyDrive"></param>
@@ -287,47 +335,7 @@ namespace GetDriveInfo
             }
             str_SN = str_SN.Trim();
             common.writeProcessLog("Parse_DiskData() - SN : " + str_SN + "\n");
-            /*
-            * Interface
-            * WORD#76 bit3:SATA 3;bit2:SATA 2;bit1:SATA 1
-            */
-            str_SupportInterface = "";
-            // A model name containing PORTABLE or ESD is labelled USB, and the identify words are
-            // not read.
-            if (str_model.ToUpper().Contains("PORTABLE") || str_model.ToUpper().Contains("ESD"))
-            {
-                str_SupportInterface = "USB";
-                str_CurrentInterface = "USB";
-            }
-            else
-            {
-                byte Support = 0x08;
-                // Byte 152 is the low byte of word 76. Bits are tested from bit 3 down, so the
-                // highest supported generation wins. If none of bits 1–3 is set, the string stays
-                // empty.
-                if ((obj[152] & Support) > 0)
-                {
-                    str_SupportInterface = "SATA-3";
-                }
-                else if ((obj[152] & (Support >> 1)) > 0)
-                {
-                    str_SupportInterface = "SATA-2";
-                }
-                else if ((obj[152] & (Support >> 2)) > 0)
-                {
-                    str_SupportInterface = "SATA-1";
-                }
-                common.writeProcessLog("Parse_DiskData() - Support Interface : " + str_SupportInterface + "\n");
-                /* current transfer rate
-                * bit1= SATA 1 Active;bit2= SATA 2 Active;bit3= SATA3 Active
-                */
-                str_CurrentInterface = "";
-                byte Current = 0x06;
-                // Bits 1–2 of byte 154, shifted down, become the number. For example, 0x06 gives
-                // (0x06 & 0x06) >> 1 = 3, so "SATA-3"; 0x04 gives "SATA-2"; 0x00 gives "SATA-0".
-                str_CurrentInterface = "SATA-" + ((obj[154] & Current) >> 1);
-                common.writeProcessLog("Parse_DiskData() - Current Interface : " + str_CurrentInterface + "\n");
-            }
+            Parse_Interface(str_model, obj, ref str_SupportInterface, ref str_CurrentInterface);
             /*
             * Controller
             */

@@ -35,6 +35,21 @@ namespace SSDScopeApp.Tests
         }
 
         [Fact]
+        public void InterfaceComesFromIdentifyWords76And77OrIsUsbForAPortableModel()
+        {
+            GetDriveInfo.DrvInfo drvInfo = Unbuilt<GetDriveInfo.DrvInfo>(("common", new Common.Common_Function()));
+            byte[] id = new byte[512];
+            id[152] = 0x0E;   // word 76: SATA 1, 2 and 3 supported
+            id[154] = 0x04;   // word 77: SATA 2 negotiated
+            string support = "", current = "";
+
+            drvInfo.Parse_Interface("TS256GSSD230S", id, ref support, ref current);
+            Assert.Equal(("SATA-3", "SATA-2"), (support, current));
+            drvInfo.Parse_Interface("TS1TESD310C", id, ref support, ref current);
+            Assert.Equal(("USB", "USB"), (support, current));
+        }
+
+        [Fact]
         public void CrystalDiskInfoReportIsParsedPerDisk()
         {
             string report = Path.Combine(Path.GetTempPath(), "DiskInfoX64-" + Path.GetRandomFileName() + ".txt");
