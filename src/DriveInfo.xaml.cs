@@ -261,7 +261,7 @@ namespace SSDScopeApp
         /// Returns the remaining life as a percentage, or 0 when the count is empty or null. A
         /// count that is not numeric makes Convert.ToInt32 throw.
         /// </summary>
-        private float CountHealthPercentage(string eraseCount)
+        internal static float CountHealthPercentage(string eraseCount)
         {
             if (eraseCount != "" && eraseCount != null)
             {

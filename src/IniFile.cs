@@ -10,9 +10,12 @@ namespace Ini
             return SSDScopeApp.IniFileHelper.ReadKeyFromIniFile(section, key, path);
         }
 
+        /// <summary>
+        /// An empty value is written too, so a setting can be cleared.
+        /// </summary>
         public void IniWriteValue(string section, string key, string value, string path)
         {
-            SSDScopeApp.IniFileHelper.WriteKeyToIniFile(section, key, value, path);
+            SSDScopeApp.IniFileHelper.WritePrivateProfileString(section, key, value, path);
         }
     }
 }

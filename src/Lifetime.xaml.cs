@@ -41,7 +41,8 @@ namespace SSDScopeApp
         {
             EnduranceLight.Fill = SignalLight(global_var.AveEraseCounts, model, "DriveEndurance", true);
             SpareBlocksLight.Fill = SignalLight(global_var.ValidSpareBlocks, model, "ValidSpareBlocks", false);
-            BadBlocksLight.Fill = SignalLight(global_var.BadSpareBlocks_Start - global_var.BadSpareBlocks_End, model, "BadBlocksIncrease", true);
+            // End stays below 0 (LayoutList's "not read yet") until a second reading.
+            BadBlocksLight.Fill = SignalLight(global_var.BadSpareBlocks_End < 0 ? -1 : global_var.BadSpareBlocks_Start - global_var.BadSpareBlocks_End, model, "BadBlocksIncrease", true);
         }
 
         private static Brush SignalLight(int value, string model, string threshold, bool higherIsWorse)

@@ -79,11 +79,14 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// The SMART table of every listed drive, read as RemoteDriveInfo reads one: a header line
-        /// per drive, then one "ID, feature, content" line per attribute.
+        /// The SMART table of every listed drive, read as LayoutList reads one (NVMe drives by
+        /// their own parse): a header line per drive, then one "ID, feature, content" line per
+        /// attribute.
         /// </summary>
         private static string SmartTables()
         {
+            if (!global_var.disk_list.Any(disk => disk != null))
+                return "No drive found.";
             StringBuilder answer = new StringBuilder();
             GetDriveInfo.DrvInfo drvInfo = new GetDriveInfo.DrvInfo();
             for (int i = 0; i < global_var.disk_list.Length; i++)
@@ -98,7 +101,17 @@ namespace SSDScopeApp
                 string[] smart_list = new string[16], smart_id = new string[16], smart_feature = new string[16], smart_content = new string[16];
 
                 drvInfo.DiskData(ref buf_id, ref buf_smart, ref global_var.CrystalInfo, global_var.disk_key_list[i], phyDisk);
-                drvInfo.Parse_DiskData(phyDisk, buf_id, buf_smart, ref model, ref maxLBA, ref fw, ref sn, ref controller, ref supportInterface, ref currentInterface, global_var.appPath);
+                CrystalDiskInfo crystalInfo = global_var.CrystalInfo[global_var.disk_key_list[i]];
+                if (!crystalInfo.Interface.Contains("NVME"))
+                    drvInfo.Parse_DiskData(phyDisk, buf_id, buf_smart, ref model, ref maxLBA, ref fw, ref sn, ref controller, ref supportInterface, ref currentInterface, global_var.appPath);
+                else
+                {
+                    drvInfo.Parse_NVMeDiskData(phyDisk, buf_id, buf_smart, ref model, ref maxLBA, ref fw, ref sn, global_var.appPath);
+                    if (!crystalInfo.Interface.Contains("USB"))
+                        drvInfo.Parse_PCIeDiskData(ref controller, ref supportInterface, ref currentInterface);
+                    if (controller == "")
+                        controller = drvInfo.GetNVMeCTL_SCSI(phyDisk);
+                }
                 drvInfo.DefinedSetting(controller, fw, global_var.xmlData, model, buf_smart, ref smart_list, ref smart_id, ref smart_feature, ref smart_content,
                     global_var.SLCProductList, global_var.TLCProductList, global_var.FW_UID, ref health, ref healthType, ref eraseType, true);
 
@@ -109,7 +122,7 @@ namespace SSDScopeApp
                         answer.AppendLine(smart_id[k] + ", " + smart_feature[k] + ", " + smart_content[k]);
                 }
             }
-            return answer.Length == 0 ? "No drive found." : answer.ToString();
+            return answer.ToString();
         }
 
         /// <summary>

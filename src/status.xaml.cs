@@ -294,7 +294,8 @@ namespace SSDScopeApp
         {
             if (findDev)
             {
-                this.HealthPercentage.HealthValue = global_var.Health;
+                // Health holds an erase count (SATA) or the percentage used (NVMe).
+                this.HealthPercentage.HealthValue = ((int)SSDScopeApp.DriveInfo.CountHealthPercentage(global_var.Health)).ToString();
             }
             else
             {
@@ -346,7 +347,7 @@ namespace SSDScopeApp
                 // Pro edition the flag is left set and nothing is updated.
                 global_var.bIsNeedUpdateSignalLight = false;
                 this.HealthPercentage.UpdateSignalLights(global_var.gPN);
-                global_var.updateBalloonNotify(true);
+                global_var.updateBalloonNotify?.Invoke(true);
             }
         }
 

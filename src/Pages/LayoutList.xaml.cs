@@ -50,6 +50,10 @@ namespace SSDScopeApp.Pages
             this.Visibility = Visibility.Hidden;
             UpdateToolVersionCheck.DoWork += new DoWorkEventHandler(UpdateToolVersionCheck_DoWork);
             UpdateToolVersionCheck.RunWorkerCompleted += new RunWorkerCompletedEventHandler(UpdateToolVersionCheck_RunWorkerCompleted);
+            // The pages read these; the model XML is the SSD_Scope.txt beside the program.
+            global_var.OS64Bit = getDrvInfo.OSBitsInfo(ref global_var.appPath);
+            global_var.OSVer = getDrvInfo.OSVerInfo();
+            global_var.xmlPath = global_var.appPath + "\\SSD_Scope.txt";
             UpdateToolVersionCheck.RunWorkerAsync();
 
             ServerQueryDevice.DoWork += new DoWorkEventHandler(ServerQueryDevice_DoWork);
@@ -490,7 +494,7 @@ namespace SSDScopeApp.Pages
                 global_var.fwPageUpdateFlag = true;
                 global_var.marketPageUpdateFlag = true;
                 global_var.hwpurgePageUpdateFlag = true;
-                global_var.updateBalloonNotify(true);
+                global_var.updateBalloonNotify?.Invoke(true);
 
                 refreshBtn.IsEnabled = true;
 
@@ -688,6 +692,7 @@ namespace SSDScopeApp.Pages
 
         private void UpdateToolVersionCheck_DoWork(object sender, DoWorkEventArgs e)
         {
+            global_var.NetWorkStatus = getDrvInfo.ConnectionExists();
             getProduct.ReadXmlData(ref global_var.xmlData, global_var.xmlPath, global_var.sSecretKey);
             getProduct.GetToolXmlVer(ref global_var.toolVer, ref global_var.xmlVer, ref global_var.cloneVer, global_var.xmlData);
 

@@ -21,9 +21,11 @@ namespace FirstFloor.ModernUI.Windows.Controls
         public Uri Source { get; }
     }
 
-    /// <summary>Shows the XAML page that Source names.</summary>
+    /// <summary>Shows the XAML page that Source names; a page once loaded is shown again.</summary>
     public class ModernFrame : ContentControl
     {
+        private readonly Dictionary<Uri, object> loaded = new Dictionary<Uri, object>();
+
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register(
             nameof(Source), typeof(Uri), typeof(ModernFrame), new PropertyMetadata(null, (d, e) => ((ModernFrame)d).Load((Uri)e.NewValue)));
 
@@ -37,7 +39,9 @@ namespace FirstFloor.ModernUI.Windows.Controls
         {
             try
             {
-                Content = source == null ? null : Application.LoadComponent(source);
+                if (source != null && !loaded.ContainsKey(source))
+                    loaded[source] = Application.LoadComponent(source);
+                Content = source == null ? null : loaded[source];
             }
             catch (Exception ex)
             {

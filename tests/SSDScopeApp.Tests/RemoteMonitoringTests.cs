@@ -24,7 +24,7 @@ namespace SSDScopeApp.Tests
     public class RemoteMonitoringTests
     {
         [Fact]
-        public void DatabaseCommandCarriesTheSqliteFileAndUnknownCommandsGetTheListenersAnswer()
+        public void SmartAndDatabaseCommandsAreAnsweredAndUnknownCommandsGetTheListenersAnswer()
         {
             int port = CloudServerFixture.FreePort();
             global_var.ServerIP = IPAddress.Loopback;
@@ -37,8 +37,9 @@ namespace SSDScopeApp.Tests
 
             string database = Path.GetDirectoryName(typeof(SynchronousSocketClient).Assembly.Location) + "\\" + "temp_database.db";
             File.Delete(database);
-            string output = RunClient("4\n9\n0\n", "127.0.0.1", port.ToString());
+            string output = RunClient("1\n4\n9\n0\n", "127.0.0.1", port.ToString());
 
+            Assert.Contains("No drive found.", output);   // the SMART tables, with no drive listed
             Assert.Contains("Unknown command: XXXX", output);
             Assert.Equal("SQLite format 3", Encoding.ASCII.GetString(File.ReadAllBytes(database), 0, 15));
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + database))

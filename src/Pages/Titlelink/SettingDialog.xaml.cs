@@ -46,10 +46,10 @@ namespace SSDScopeApp.Pages.Titlelink
                     Convert.ToInt32(serverPort.ToString());
                     object es_ip = common.getRegistryValue("ServerIP");
                     object port = common.getRegistryValue("ServerPort");
-                    // The registry is written only when a stored value exists and differs. If both
-                    // stored values are null or unchanged, nothing is written and serverIsOn keeps
-                    // its previous value.
-                    if ((es_ip != null && es_ip.ToString() != serverIP) || (port != null && port.ToString() != serverPort))
+                    // The registry is written when a stored value is missing or differs. If both
+                    // stored values are unchanged, nothing is written and serverIsOn keeps its
+                    // previous value.
+                    if (es_ip == null || es_ip.ToString() != serverIP || port == null || port.ToString() != serverPort)
                     {
                         common.setRegistryValue("ServerOnStartup", "1");
                         common.setRegistryValue("ServerIP", serverIP);
