@@ -22,8 +22,8 @@ namespace SSDScopeApp
         private static AutoResetEvent connectDone =
             new AutoResetEvent(false);
         /// <summary>
-        /// Set when the remote side closes the stream and never reset, so after the first request
-        /// later WaitOne calls return at once.
+        /// Set when the remote side closes the stream; it is reset before each receive, so every
+        /// request waits for its own answer.
         /// </summary>
         private static ManualResetEvent receiveDone =
             new ManualResetEvent(false);
@@ -85,7 +85,8 @@ namespace SSDScopeApp
             while (function != 0)
             {
                 
-                // Each request opens its own socket to the same fixed endpoint.
+                // Each request opens its own socket to the endpoint given on the command line
+                // (203.0.113.85:8085 without one).
                 Console.WriteLine(" Finction 1) Get ALL SMART 2) Get DISK 3) SCAN DISK 4) Database 0) Exit");
                 function = Convert.ToInt32(Console.ReadLine());
                 

@@ -172,8 +172,6 @@ namespace CloudServer
                 {
                     ["path"] = app["path"],
                     ["version"] = new JObject { ["toolbox"] = app["toolbox"], ["xml"] = app["xml"] },
-                    ["target"] = "windows",
-                    ["checksum"] = string.Empty,
                     ["releasenote"] = app["releasenote"]
                 }
             };
@@ -183,7 +181,7 @@ namespace CloudServer
         {
             if (!data["files"].Any(file => (string)file == path))
                 return new JObject { ["code"] = "404", ["result"] = null };
-            return new JObject { ["code"] = "200", ["result"] = new JObject { ["url"] = FileAddress(path), ["checksum"] = string.Empty } };
+            return new JObject { ["code"] = "200", ["result"] = new JObject { ["url"] = FileAddress(path) } };
         }
 
         /// <summary>The page lists work order, part number, model, firmware and its address, one to a line.</summary>

@@ -209,7 +209,6 @@ namespace FirstFloor.ModernUI.Windows.Controls
             {
                 case MessageBoxButton.OKCancel: dialog.Buttons = new[] { dialog.OkButton, dialog.CancelButton }; break;
                 case MessageBoxButton.YesNo: dialog.Buttons = new[] { dialog.YesButton, dialog.NoButton }; break;
-                case MessageBoxButton.YesNoCancel: dialog.Buttons = new[] { dialog.YesButton, dialog.NoButton, dialog.CancelButton }; break;
                 default: dialog.Buttons = new[] { dialog.OkButton }; break;
             }
             Window owner = Application.Current?.MainWindow;

@@ -1,7 +1,6 @@
 // Stand-in for the Microsoft.AppCenter SDK (not served here; a hosted service that is not rebuilt).
 // Nothing is sent anywhere: Start does nothing and TrackError writes one trace line.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace Microsoft.AppCenter
@@ -25,7 +24,7 @@ namespace Microsoft.AppCenter.Crashes
 {
     public static class Crashes
     {
-        public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
+        public static void TrackError(Exception exception)
         {
             Trace.TraceError("TrackError: " + exception);
         }

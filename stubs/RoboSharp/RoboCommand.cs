@@ -32,7 +32,7 @@ namespace RoboSharp
         public bool ListOnly { get; set; }
     }
 
-    public enum FileClassType { NewDir, ExtraDir, File, SystemMessage }
+    public enum FileClassType { NewDir, File }
 
     public class ProcessedFileInfo
     {
@@ -80,7 +80,10 @@ namespace RoboSharp
         public event EventHandler<CommandErrorEventArgs> OnError;
         public event EventHandler<RoboCommandCompletedEventArgs> OnCommandCompleted;
 
-        /// <summary>Runs robocopy with the options; the task ends after OnCommandCompleted has been raised.</summary>
+        /// <summary>
+        /// Runs robocopy with the options as the current user (the callers pass no credentials);
+        /// the task ends after OnCommandCompleted has been raised.
+        /// </summary>
         public Task Start(string domain = "", string username = "", string password = "")
         {
             ProcessStartInfo info = new ProcessStartInfo("robocopy.exe", BuildArguments())
@@ -90,12 +93,6 @@ namespace RoboSharp
                 RedirectStandardOutput = true,
                 StandardOutputEncoding = Encoding.Default
             };
-            if (!string.IsNullOrEmpty(username))
-            {
-                info.Domain = domain;
-                info.UserName = username;
-                info.PasswordInClearText = password;
-            }
             process = Process.Start(info);
             return Task.Run(() =>
             {
@@ -175,10 +172,12 @@ namespace RoboSharp
             long number;
             long.TryParse(fields[fields.Length - 2].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
             bool isDirectory = name.EndsWith("\\");
-            string fileClass = fields.Length > 2 ? fields[0].Trim() : string.Empty;
+            // *EXTRA lines name what a mirror deletes at the destination; the summary's totals leave
+            // them out, and so do the events.
+            if (fields.Length > 2 && fields[0].Trim().StartsWith("*EXTRA")) return current;
             ProcessedFileInfo processed = new ProcessedFileInfo
             {
-                FileClassType = isDirectory ? (fileClass.StartsWith("*EXTRA") ? FileClassType.ExtraDir : FileClassType.NewDir) : FileClassType.File,
+                FileClassType = isDirectory ? FileClassType.NewDir : FileClassType.File,
                 Name = name,
                 Size = isDirectory ? 0 : number
             };

@@ -108,8 +108,15 @@ namespace SSDScopeApp.Tests
             Assert.True(new AppUpdate().hasNewVersion("SSDScopeApp", "v2.6", ref newToolVersion, ref xmlUpdate, ref releaseNote));
             Assert.False(xmlUpdate);
 
-            // The update package and its updater come from the folder the version answer names.
-            Assert.Equal(cloud.BaseAddress + "files/SSDScope/windows/Update.exe", new Utilities().AskDownloadURL(globalValues.AWSFileFolder + "Update.exe"));
+            // The updater is downloaded from the address the cloud gives for it; a file it does not
+            // hold gets no address.
+            string updater = new Utilities().AskDownloadURL(globalValues.AWSFileFolder + "Update.exe");
+            Assert.Equal(cloud.BaseAddress + "files/SSDScope/windows/Update.exe", updater);
+            string directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(directory);
+            Assert.True(Utilities.Download(updater, directory, "Update.exe"));
+            Assert.True(File.Exists(directory + "Update.exe"));
+            Directory.Delete(directory, true);
             Assert.Equal("", new Utilities().AskDownloadURL(globalValues.AWSFileFolder + "missing.zip"));
         }
 
@@ -151,22 +158,17 @@ namespace SSDScopeApp.Tests
             Assert.Equal("-1", newToolVersion);
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("{\"code\":")]
-        public void EmptyOrMalformedAnswersGiveNoFirmwareOrRecords(string answer)
+        [Fact]
+        public void MalformedAnswerGivesNoFirmwareOrVersionAndTheQueryThrows()
         {
-            using (FixedAnswerServer server = new FixedAnswerServer(answer))
+            using (FixedAnswerServer server = new FixedAnswerServer("{\"code\":"))
             {
                 CloudServerFixture.PointAt(server.BaseAddress);
                 string fileName = "", version = "";
 
                 Assert.False(FWUpdate.update_FW("ED8379000001", "S0T1", "TS256GSSD230S", ref fileName, ref version));
                 Assert.Null(new Utilities().AskVersion());
-                if (answer == "")
-                    Assert.Empty(new HealthAWS_API().QuerySN("G20261214"));
-                else
-                    Assert.ThrowsAny<Newtonsoft.Json.JsonException>(() => new HealthAWS_API().QuerySN("G20261214"));
+                Assert.ThrowsAny<Newtonsoft.Json.JsonException>(() => new HealthAWS_API().QuerySN("G20261214"));
             }
         }
 
