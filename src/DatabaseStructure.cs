@@ -56,14 +56,15 @@ namespace SSDScopeApp
             SQLiteTransaction tran;
             try
             {
-                // If no transaction can be started, the command is skipped, a message goes to the
-                // console, and the caller sees no error.
+                // If no transaction can be started, a message goes to the console, the connection
+                // is closed and the caller gets the error.
                 tran = Sconn.BeginTransaction();
             }
             catch
             {
                 Console.WriteLine("1.NONONONONONONO");
-                return;
+                Sconn.Close();
+                throw;
             }
             
             try
@@ -75,8 +76,8 @@ namespace SSDScopeApp
             catch (Exception e)
             {
                 tran.Rollback();
-                // Rethrowing with "throw e" resets the stack trace, and the connection is left
-                // open on this path.
+                Sconn.Close();
+                // Rethrowing with "throw e" resets the stack trace.
                 throw e;
             }
             //操作完畢將連線關閉
@@ -109,6 +110,7 @@ namespace SSDScopeApp
                 // The callers below dereference this reader without a null check, so this return
                 // surfaces there as a NullReferenceException.
                 Console.WriteLine("2.NONONONONONONO");
+                Sconn.Close();
                 return null;
             }
             try
@@ -116,7 +118,7 @@ namespace SSDScopeApp
                 Scmd.Transaction = tran;
                 // The reader is returned while its connection is still open, and the connection is
                 // only released when the caller closes the reader.
-                SQLiteDataReader sr = Scmd.ExecuteReader();
+                SQLiteDataReader sr = Scmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
                 // Commit runs before any row is read, so reading happens after the transaction has
                 // ended.
                 tran.Commit();
@@ -125,6 +127,7 @@ namespace SSDScopeApp
             catch (Exception e)
             {
                 tran.Rollback();
+                Sconn.Close();
                 throw e;
             }
         }

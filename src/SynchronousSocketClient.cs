@@ -74,8 +74,7 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// Loops until 0 is entered; input that is not a number throws from Convert.ToInt32 outside
-        /// the try and ends the program.
+        /// Loops until 0 is entered; input that is not a number shows the menu again.
         /// </summary>
         static void Main(string[] args)
         {
@@ -88,7 +87,15 @@ namespace SSDScopeApp
                 // Each request opens its own socket to the endpoint given on the command line
                 // (203.0.113.85:8085 without one).
                 Console.WriteLine(" Finction 1) Get ALL SMART 2) Get DISK 3) SCAN DISK 4) Database 0) Exit");
-                function = Convert.ToInt32(Console.ReadLine());
+                try
+                {
+                    function = Convert.ToInt32(Console.ReadLine());
+                }
+                catch
+                {
+                    function = -1;
+                    continue;
+                }
                 
                 try
                 {

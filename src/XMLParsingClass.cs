@@ -168,7 +168,7 @@ namespace SSDScopeApp
                     xmlReader.Close();
                 }
 
-                if (cus_list.Length == 1000) Array.Resize(ref cus_list, 0);
+                if (cus_list.Length == 1000) Array.Resize(ref cus_list, i);
 
                 xmlReader.Close();
             }

@@ -118,13 +118,19 @@ namespace CrystalDiskMark
             // buffer size of 8 is below FileStream's internal buffering threshold.
             FileStream btestFile = new FileStream(testFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8, dwCreationFlags);
 
-            for (int i = 0; i < TESTSIZE / blockSize; i++)
+            try
             {
-                btestFile.Write(buffer, 0, buffer.Length);
+                for (int i = 0; i < TESTSIZE / blockSize; i++)
+                {
+                    btestFile.Write(buffer, 0, buffer.Length);
+                }
             }
-            btestFile.Close();
+            finally
+            {
+                btestFile.Close();
 
-            Marshal.FreeHGlobal(pWriteBuffer);
+                Marshal.FreeHGlobal(pWriteBuffer);
+            }
         }
 
         public void DeleteFile()

@@ -102,6 +102,9 @@ namespace PCIE_Information
                     }
                 }
 
+                // No controller lists this disk, so there is no link to read.
+                if (antecedent == "") return;
+
                 string begin = "DeviceID=\"";
                 string subtarget = antecedent.Substring(antecedent.IndexOf(begin) + begin.Length);
                 subtarget = subtarget.Replace("\n", "").Replace("\"", "");

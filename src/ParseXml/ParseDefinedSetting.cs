@@ -30,7 +30,11 @@ namespace ParseXml
                 string tmpFW = "";
                 while (tmpFW != FW)
                 {
-                    reader.ReadToFollowing("FW");
+                    // Neither the firmware nor a Default entry is listed.
+                    if (!reader.ReadToFollowing("FW"))
+                    {
+                        return false;
+                    }
                     reader.MoveToFirstAttribute();
                     tmpFW = reader.Value;
                     if (tmpFW == "Default")
@@ -165,7 +169,7 @@ namespace ParseXml
                 }
                 if (cus_list.Length == 1000)
                 {
-                    Array.Resize(ref cus_list, 0);
+                    Array.Resize(ref cus_list, i);
                 }
                 reader.Close();
             }

@@ -79,7 +79,8 @@ namespace SecurityErase
                 }
             }
 
-            return true;
+            var msgResult = ModernDialog.ShowMessage(strRound1 + "\n" + Resources.msg_notice_erase_this_drive, "Confirmation", MessageBoxButton.YesNo);
+            return msgResult == MessageBoxResult.Yes;
         }
 
         /// <summary>
@@ -290,9 +291,9 @@ namespace SecurityErase
             ATA.ATAClass.TaskFile rTf = new ATA.ATAClass.TaskFile();
             ATA.ATAClass.TaskFile tf = new ATA.ATAClass.TaskFile();
 
-            // The password is 32 ASCII '0' characters. It must match the one ATA_Lock sets, or the
-            // disable step fails.
-            MemSet(password, 0x30, 32);
+            // The password is 32 zero bytes. It must match the one ATA_Lock sets, or the disable
+            // step fails.
+            MemSet(password, 0x00, 32);
             MemSet(buffer, 0, 512);
             buffer[0] = 0;
             buffer[1] = 0;
@@ -334,7 +335,7 @@ namespace SecurityErase
             ATA.ATAClass.TaskFile rTf = new ATA.ATAClass.TaskFile();
             ATA.ATAClass.TaskFile tf = new ATA.ATAClass.TaskFile();
 
-            MemSet(password, 0x30, 32);
+            MemSet(password, 0x00, 32);
             MemSet(buffer, 0xFF, 512);
             buffer[0] = 0;
             buffer[1] = (byte)0x01;
@@ -378,7 +379,7 @@ namespace SecurityErase
         }
 
         /// <summary>
-        /// SECURITY UNLOCK (0xF2) uses the same 32-character password. Word 0 is zero here, unlike
+        /// SECURITY UNLOCK (0xF2) uses the same 32-byte password. Word 0 is zero here, unlike
         /// in the disable call.
         /// </summary>
         public bool ATA_Unlock(String phyDisk)
@@ -391,7 +392,7 @@ namespace SecurityErase
             ATA.ATAClass.TaskFile rTf = new ATA.ATAClass.TaskFile();
             ATA.ATAClass.TaskFile tf = new ATA.ATAClass.TaskFile();
 
-            MemSet(password, 0x30, 32);
+            MemSet(password, 0x00, 32);
             MemSet(buffer, 0xFF, 512);
             buffer[0] = 0;
             buffer[1] = 0x00;

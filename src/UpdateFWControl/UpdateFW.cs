@@ -52,7 +52,8 @@ namespace UpdateFWControl
 
             try
             {
-                if (!f.Find_Substring(str_decade, "http"))
+                // Only an https address is downloaded, so the image comes from the host it names.
+                if (!str_decade.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
@@ -219,11 +220,21 @@ namespace UpdateFWControl
 
                     int decidingLength = 0;
                     bool hasBigger = false;
-                    for (i = 0; i < localDiskFW.Length; i++)
+                    for (i = 0; i < localDiskFW.Length && i < serverDiskFW.Length; i++)
                     {
+                        // Numeric segments are compared as numbers, so 10 is newer than 9.
+                        if (int.TryParse(serverDiskFW[i], out int newSegment) && int.TryParse(localDiskFW[i], out int currSegment) && newSegment != currSegment)
+                        {
+                            if (newSegment < currSegment)
+                            {
+                                return false;
+                            }
+                            hasBigger = true;
+                            break;
+                        }
                         char[] char_FW = serverDiskFW[i].ToCharArray();
                         char[] char_FW2 = localDiskFW[i].ToCharArray();
-                        if (str_Right.Length < str_real_Number.Length)
+                        if (serverDiskFW[i].Length < localDiskFW[i].Length)
                         {
                             decidingLength = serverDiskFW[i].Length;
                         }

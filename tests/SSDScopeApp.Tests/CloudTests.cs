@@ -140,6 +140,9 @@ namespace SSDScopeApp.Tests
             Assert.True(new UpdateFWControl.UpdateFW().update_FW("ED8379000001", "S0T1", "TS256GSSD230S", false, ref downloadURL));
             Assert.Equal(cloud.BaseAddress + "files/SSD230S_S0T2.zip", downloadURL);
             Assert.False(new UpdateFWControl.UpdateFW().update_FW("ED8379000001", "S0T2", "TS256GSSD230S", false, ref downloadURL));
+            Assert.False(new UpdateFWControl.UpdateFW().update_FW("ED8379000001", "S0T2.1", "TS256GSSD230S", false, ref downloadURL));
+            // The portal's address is http; only an https address is downloaded.
+            Assert.False(new UpdateFWControl.UpdateFW().Download(cloud.BaseAddress + "files/SSD230S_S0T2.zip", Path.GetTempPath()));
 
             bool toolUpdate = false, xmlUpdate = false;
             Assert.True(new ParseXml.VersionCheck().hasNewVersion("SSDScope", "v2.6", ref toolUpdate, ref xmlUpdate));

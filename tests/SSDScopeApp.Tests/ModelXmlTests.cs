@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SSDScopeApp.Tests
@@ -22,6 +23,24 @@ namespace SSDScopeApp.Tests
             Assert.True(parser.GetFunctionalData("SM2258", "S0T1", ref smart, ref erase, ModelXml.Text));
             Assert.Equal(new[] { "0x09,Power-On Hours", "0xA9,Remaining Life", "0xC2,Temperature", "0xA7,Average Erase Count" }, smart);
             Assert.Equal("SE", erase);
+        }
+
+        [Fact]
+        public void CustomizedListEndingTheDocumentIsKeptAndAnUnlistedFirmwareWithoutDefaultIsNotFound()
+        {
+            const string customizedLast = "<SSD><Support-PN><Customized><string>CUS100</string></Customized></Support-PN></SSD>";
+            string[] customized = null;
+            new ParseXml.ParseDefinedSetting().GetCusProductList(ref customized, customizedLast);
+            Assert.Equal(new[] { "CUS100" }, customized);
+            XmlParsingClass.GetCusProductList(ref customized, customizedLast);
+            Assert.Equal(new[] { "CUS100" }, customized);
+
+            string noDefault = ModelXml.Text.Replace("\"Default\"", "\"S0T1\"");
+            string[] smart = null;
+            string erase = "";
+            Task<bool> lookup = Task.Run(() => new ParseXml.ParseDefinedSetting().GetFunctionalData("NVMECTL", "S0T2", ref smart, ref erase, noDefault));
+            Assert.True(lookup.Wait(10000), "the firmware lookup never ended");
+            Assert.False(lookup.Result);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace SSDScopeApp.Tests
 
             string database = Path.GetDirectoryName(typeof(SynchronousSocketClient).Assembly.Location) + "\\" + "temp_database.db";
             File.Delete(database);
-            string output = RunClient("1\n4\n9\n0\n", "127.0.0.1", port.ToString());
+            string output = RunClient("1\nx\n4\n9\n0\n", "127.0.0.1", port.ToString());
 
             Assert.Contains("No drive found.", output);   // the SMART tables, with no drive listed
             Assert.Contains("Unknown command: XXXX", output);
@@ -47,6 +47,15 @@ namespace SSDScopeApp.Tests
                 connection.Open();
                 Assert.Equal("DiskInfo", new SQLiteCommand("SELECT name FROM sqlite_master WHERE type = 'table'", connection).ExecuteScalar());
             }
+        }
+
+        [Fact]
+        public void ACommandOnAFileThatIsNotADatabaseFails()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, new string('x', 4096));
+            Assert.Throws<SQLiteException>(() => new DatabaseStructure(path).SQLiteCmdExecution(path, "CREATE TABLE T (A TEXT)"));
+            File.Delete(path);
         }
 
         private static string RunClient(string menuChoices, params string[] args)
