@@ -11,8 +11,7 @@ namespace SSDScopeApp
     public partial class Capacity : UserControl
     {
         /// <summary>
-        /// The setters for the space values only write to the labels and never update this field,
-        /// so the getter always returns "0 GB" whatever was shown.
+        /// The setters for the space values store them and write them to the labels.
         /// </summary>
         private string freeSpace = "0 GB";
         private string usedSpace = string.Empty;
@@ -42,8 +41,7 @@ namespace SSDScopeApp
             return val;
         }
         /// <summary>
-        /// The setter shows the text in bold in the label. It does not store it, so reading this
-        /// property back does not return what was set.
+        /// The setter stores the text and shows it in bold in the label.
         /// </summary>
         public string freeSpaceValue
         {
@@ -54,6 +52,7 @@ namespace SSDScopeApp
             }
             set
             { 
+                freeSpace = value;
                 availableTextBlock.Content = TitleAndContentMergeStyle( value);
             }
         }
@@ -66,6 +65,7 @@ namespace SSDScopeApp
             }
             set 
             { 
+                totalSpace = value;
                 totalTextBlock.Content = TitleAndContentMergeStyle(value); 
             }
         }
@@ -78,13 +78,14 @@ namespace SSDScopeApp
             }
             set 
             {   
+                usedSpace = value;
                 usedTextBlock.Content = TitleAndContentMergeStyle(value); 
             }
         }
 
         /// <summary>
         /// Hidden rather than Collapsed keeps row 4 at its size, so the layout does not shift when
-        /// the RAID label is toggled. The backing field is never written.
+        /// the RAID label is toggled.
         /// </summary>
         public Boolean showRAIDFlag
         {
@@ -94,6 +95,7 @@ namespace SSDScopeApp
             }
             set
             {
+                showRAID = value;
                 if (value == true)
                 {
                     showRaidLable.Visibility = Visibility.Visible;
@@ -106,8 +108,7 @@ namespace SSDScopeApp
         }
 
         /// <summary>
-        /// Each show flag only switches the visibility of its control. The getter returns the
-        /// field's start value, not the last value set.
+        /// Each show flag stores its value and switches the visibility of its control.
         /// </summary>
         public Boolean showFreeSpaceLabelFlag
         {
@@ -117,6 +118,7 @@ namespace SSDScopeApp
             }
             set
             {
+                showFreeSpaceLabel = value;
                 if (value == true)
                 {
                     availableLable.Visibility = Visibility.Visible;
@@ -136,6 +138,7 @@ namespace SSDScopeApp
             }
             set
             {
+                showFreeSpace = value;
                 if (value == true)
                 {
                     availableTextBlock.Visibility = Visibility.Visible;
@@ -155,6 +158,7 @@ namespace SSDScopeApp
             }
             set
             {
+                showUsedSpaceLabel = value;
                 if (value == true)
                 {
                     usedLable.Visibility = Visibility.Visible;
@@ -174,6 +178,7 @@ namespace SSDScopeApp
             }
             set
             {
+                showUsedSpace = value;
                 if (value == true)
                 {
                     usedTextBlock.Visibility = Visibility.Visible;

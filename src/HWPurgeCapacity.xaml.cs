@@ -79,12 +79,7 @@ namespace SSDScopeApp
                     // Start the asynchronous operation.
                     PreparePurgeBW.RunWorkerAsync();
                 }
-                else
-                {
-                    System.Threading.Thread.Sleep(1000);
-                    // Start the asynchronous operation.
-                    PreparePurgeBW.RunWorkerAsync();
-                }
+                // Otherwise the running purge goes on, and its completion clears the lock.
             }
             else
             {
@@ -117,6 +112,13 @@ namespace SSDScopeApp
 
         private void PreparePurgeBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                ModernDialog.ShowMessage(e.Error.Message, SSDScopeApp.Resources.Resources.msg_ActionFail, MessageBoxButton.OK);
+                global_var.lockMSG = "";
+                global_var.layout.SplitItems.TabEnable_LayoutUpdated();
+                return;
+            }
             Uri Utmp = new Uri("/Images/SSDSCOPE_HWPURGE_PIECHART_FULL.png", UriKind.Relative);
             CapacityIcon.Source = new System.Windows.Media.Imaging.BitmapImage(Utmp);
             string totalspace = global_var.diskTotalSpace.Replace(" GB", "");

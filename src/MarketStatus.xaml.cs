@@ -71,11 +71,11 @@ namespace SSDScopeApp
             string str_value = "";
             // The first feature containing EraseInfo wins; an empty string is returned if none
             // matches.
-            for (int kk = 0; kk < global_var.smart_feature.Length; kk++)
+            for (int kk = 0; kk < smart_feature.Length; kk++)
             {
-                if (global_var.smart_feature[kk].Contains(EraseInfo))
+                if (smart_feature[kk].Contains(EraseInfo))
                 {
-                    str_value = global_var.smart_content[kk];
+                    str_value = smart_content[kk];
                     break;
                 }
             }

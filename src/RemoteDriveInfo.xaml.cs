@@ -281,6 +281,8 @@ namespace SSDScopeApp
                     else
                     {
                         //NVMe no need to get controller, SupportInterface and CurrentInterface
+                        // They are cleared so the previous drive's values decide nothing here.
+                        str_controller = str_SupportInterface = str_CurrentInterface = "";
                         getDrvInfo.Parse_NVMeDiskData(select_disk_temp, buf_id, buf_smart, ref str_model, ref MaxLBA, ref str_FW, ref str_SN, global_var.appPath);
                         common.writeProcessLog("GetDriveInfo_DoWork() - getDrvInfo.Parse_NVMeDiskData() Done\n");
 
@@ -298,9 +300,8 @@ namespace SSDScopeApp
                         if(str_SupportInterface=="")
                         {
                             crystalInfoTemp = new CrystalDiskInfo();
-                            // Looks up by the global selectIndex, not by i from the loop above, so
-                            // the result depends on which index the rest of the app last selected.
-                            global_var.CrystalInfo.TryGetValue(global_var.disk_key_list[global_var.selectIndex], out crystalInfoTemp);
+                            // Looks up by i from the loop above, the queried drive's position.
+                            global_var.CrystalInfo.TryGetValue(global_var.disk_key_list[i], out crystalInfoTemp);
                             str_SupportInterface = crystalInfoTemp.Interface;
                         }
 

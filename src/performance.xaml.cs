@@ -139,17 +139,10 @@ namespace SSDScopeApp
                     SetValueToZero();
                     global_var.Gtracker.trackEventAsync(Category.Setting, Action.Func_Performance);
 
-                    // If a previous run is still busy, the UI thread blocks for 3 s and then
-                    // starts again. RunWorkerAsync throws InvalidOperationException if the worker
-                    // is still busy at that point.
+                    // If a previous run is still busy, it goes on, and its completion resets the
+                    // page.
                     if (SpeedTestBW.IsBusy == false)
                         SpeedTestBW.RunWorkerAsync();
-                    else
-                    {
-                        Thread.Sleep(3000);
-                        SpeedTestBW.RunWorkerAsync();
-
-                    }     
                 }
                 else
                 {

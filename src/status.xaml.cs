@@ -121,6 +121,8 @@ namespace SSDScopeApp
             // visibility, work happens only when an update has been requested.
             if (global_var.statusPageLoadingFlag)
             {
+                isLoadingAnimated = true;
+                if (!LoadingAnimateWorker_status.IsBusy) LoadingAnimateWorker_status.RunWorkerAsync();
                 this.Dispatcher.Invoke(() => {
                     DriveInformation.NoDiskMsg.Visibility = Visibility.Hidden;
                     DriveInformation.loadingPanel.Visibility = Visibility.Visible;
@@ -130,6 +132,8 @@ namespace SSDScopeApp
             }
             else
             {
+                // The frames stop with the panels and start again with them.
+                isLoadingAnimated = false;
                 this.Dispatcher.Invoke(() => {
                     // Once loading has finished with no disks listed, the no-disk message takes
                     // the place of the loading panel.

@@ -229,8 +229,8 @@ namespace SSDScopeApp.Content
             }
         }
         /// <summary>
-        /// Polls once per second for the clone-complete signal, clears it for the next run, then
-        /// waits a further 3 s before unlocking.
+        /// Polls once per second for the clone-complete signal, clears it for the next run, waits
+        /// a further 3 s, then up to about 10 s more for a clone process, before unlocking.
         /// </summary>
         private void lockClonePageBW_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -240,21 +240,10 @@ namespace SSDScopeApp.Content
             }
             global_var.cloneCompleteFlag = false;
             Thread.Sleep(3000);
-            
-        }
-
-        /// <summary>
-        /// wParam 1 tells broadcast listeners that the clone page is active; lockPageBW sends 0 for
-        /// every other page.
-        /// </summary>
-        private void lockClonePageBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            PostMessage((IntPtr)HWND_BRODCAST, mMessage_Clone, 1, IntPtr.Zero);
-            this.ModernTabControl.IsEnabled = true;
 
             bool ret = false;
-            // Runs on the UI thread after the worker finishes. It stops as soon as either clone
-            // process exists; otherwise it gives up after 10 checks, about 10 s.
+            // It stops as soon as either clone process exists; otherwise it gives up after 10
+            // checks, about 10 s.
             for (int i = 0; ret == false && i < 10; i++)
             {
                 ret = common.IsProcessExist("TSClone32");
@@ -265,7 +254,16 @@ namespace SSDScopeApp.Content
                 Thread.Sleep(1000);
                 
             }
-            
+        }
+
+        /// <summary>
+        /// wParam 1 tells broadcast listeners that the clone page is active; lockPageBW sends 0 for
+        /// every other page.
+        /// </summary>
+        private void lockClonePageBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            PostMessage((IntPtr)HWND_BRODCAST, mMessage_Clone, 1, IntPtr.Zero);
+            this.ModernTabControl.IsEnabled = true;
         }
 
 
@@ -375,7 +373,7 @@ namespace SSDScopeApp.Content
             {
                 global_var.Gtracker.trackEventAsync(Category.Function_Use, Action.Func_SystemClone, Label.Func_SystemClone_OS);
             }
-            else if (global_var.cloneOSOnlyFlag == 7)
+            else if (global_var.cloneExtendDiskFlag == 7)
             {
                 global_var.Gtracker.trackEventAsync(Category.Function_Use, Action.Func_SystemClone, Label.Func_SystemClone_Ext);
             }
@@ -389,7 +387,7 @@ namespace SSDScopeApp.Content
         {
             string return_value = "";
             Ini.IniFile myIni = new Ini.IniFile();
-            int pgType = Convert.ToInt32(myIni.IniReadValue("DataPrepare", "StartPage", (AppPath + @"\LiveDemoSettings.ini")));
+            int.TryParse(myIni.IniReadValue("DataPrepare", "StartPage", (AppPath + @"\LiveDemoSettings.ini")), out int pgType);
 
             switch (pgType)
             {

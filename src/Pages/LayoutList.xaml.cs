@@ -87,12 +87,15 @@ namespace SSDScopeApp.Pages
             {
                 refreshDiskListFlag = false;
                 global_var.lockMSG = SSDScopeApp.Resources.Resources.refresh;
-                if (!global_var.isServerScanDisk)
+                // The scan's own completion clears the lock message.
+                if (!global_var.isServerScanDisk && !GetSSDListWorker.IsBusy)
                 {
                     GetSSDListWorker.RunWorkerAsync();
                 }
-
-                global_var.lockMSG = "";
+                else
+                {
+                    global_var.lockMSG = "";
+                }
             }
             else
             {
@@ -410,7 +413,7 @@ namespace SSDScopeApp.Pages
                     else
                     {
                         common.writeProcessLog("GetDriveInfo_DoWork() - e.Result = false\n");
-                        e.Result = true;
+                        e.Result = false;
                     }
                 }
                 catch
@@ -529,19 +532,25 @@ namespace SSDScopeApp.Pages
                     if (global_var.selectIndex == (global_var.disk_list.Length - 1))
                     {
                         Array.Resize(ref global_var.disk_list, global_var.disk_list.Length - 1);
+                        Array.Resize(ref global_var.disk_key_list, global_var.disk_key_list.Length - 1);
                         Array.Resize(ref global_var.TSSSDList, global_var.TSSSDList.Length - 1);
+                        global_var.selectIndex--;
                     }
                     else
                     {
                         for (int i = global_var.selectIndex; i < (global_var.disk_list.Length - 1); i++)
                         {
                             global_var.disk_list[i] = global_var.disk_list[i + 1];
+                            global_var.disk_key_list[i] = global_var.disk_key_list[i + 1];
                             global_var.TSSSDList[i] = global_var.TSSSDList[i + 1];
                         }
 
                         Array.Resize(ref global_var.disk_list, global_var.disk_list.Length - 1);
+                        Array.Resize(ref global_var.disk_key_list, global_var.disk_key_list.Length - 1);
                         Array.Resize(ref global_var.TSSSDList, global_var.TSSSDList.Length - 1);
                     }
+                    // The drive now at the selection is read, which enables the buttons again.
+                    DiskList_SelectionChanged();
                 }
 
                 common.writeProcessLog("GetDriveInfo_RunWorkerCompleted() - result = false : end\n");
@@ -944,7 +953,7 @@ namespace SSDScopeApp.Pages
             if (path.Contains("Creation") ||path.Contains("Modification"))
             {
                 global_var.lockMSG = "";
-                InitializeGlobalVariable();
+                if (!GetDriveInfo.IsBusy) InitializeGlobalVariable();
                 this.Dispatcher.BeginInvoke(new ButtonDelegate(ClickRefreshButton));
             }
             else
@@ -954,7 +963,7 @@ namespace SSDScopeApp.Pages
                     if (kv.Value.PhysicalDrive == diskID)
                     {
                         global_var.lockMSG = "";
-                        InitializeGlobalVariable();
+                        if (!GetDriveInfo.IsBusy) InitializeGlobalVariable();
                         this.Dispatcher.BeginInvoke(new ButtonDelegate(ClickRefreshButton));
                         break;
                     }
@@ -1254,7 +1263,7 @@ namespace SSDScopeApp.Pages
         private void ServerScanDeviceTimer_Tick(object sender, EventArgs e)
         {
             serverHoldFlag = true;
-           if (!global_var.isServerScanDisk )
+           if (!global_var.isServerScanDisk && !GetSSDListWorker.IsBusy)
             {
                 GetSSDListWorker.RunWorkerAsync();
             }

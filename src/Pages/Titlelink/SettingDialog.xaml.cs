@@ -65,7 +65,8 @@ namespace SSDScopeApp.Pages.Titlelink
                             }
                         }
                         global_var.ServerPort = Convert.ToInt32(serverPort);
-                        global_var.serverIsOn = true;
+                        // The server runs only on an address of this host.
+                        global_var.serverIsOn = global_var.ServerIP != null && global_var.ServerIP.ToString() == serverIP;
                     }
                 }
                 catch
