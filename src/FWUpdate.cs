@@ -68,8 +68,8 @@ namespace SSDScopeApp
             strSN = strSN.Trim();
             iCount = strSN.Length;
 
-            strFirst = strSN.Substring(0, 1);
-            strSecond = strSN.Substring(1, 1);
+            strFirst = iCount > 0 ? strSN.Substring(0, 1) : string.Empty;
+            strSecond = iCount > 1 ? strSN.Substring(1, 1) : string.Empty;
 
             if (iCount == 12 && strFirst == "0" && strSecond == "0") woName = strSN.Substring(2, 6);
             else if (iCount == 12) woName = strSN.Substring(0, 6);

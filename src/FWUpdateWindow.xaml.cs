@@ -182,6 +182,7 @@ namespace SSDScopeApp
 
                 string str_first = string.Empty;
                 CultureInfo oldCI = Thread.CurrentThread.CurrentCulture;
+                CultureInfo oldUICI = Thread.CurrentThread.CurrentUICulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
                 PostData tempPost = new PostData
@@ -205,7 +206,7 @@ namespace SSDScopeApp
                 }
 
                 Thread.CurrentThread.CurrentCulture = oldCI;
-                Thread.CurrentThread.CurrentUICulture = oldCI;
+                Thread.CurrentThread.CurrentUICulture = oldUICI;
 
                 result_str = str_first;
             }
@@ -220,6 +221,7 @@ namespace SSDScopeApp
             string url_filename = Utilities.getURLFilename(bURL);
 
             CultureInfo oldCI = Thread.CurrentThread.CurrentCulture;
+            CultureInfo oldUICI = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
 
@@ -242,7 +244,7 @@ namespace SSDScopeApp
             }
 
             Thread.CurrentThread.CurrentCulture = oldCI;
-            Thread.CurrentThread.CurrentUICulture = oldCI;
+            Thread.CurrentThread.CurrentUICulture = oldUICI;
         }
 
         private void cancelDownload()
@@ -284,11 +286,12 @@ namespace SSDScopeApp
                 fwDownloadBtn.Content = SSDScopeApp.Resources.Resources.download;
 
                 CultureInfo oldCI = Thread.CurrentThread.CurrentCulture;
+                CultureInfo oldUICI = Thread.CurrentThread.CurrentUICulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
 
                 Thread.CurrentThread.CurrentCulture = oldCI;
-                Thread.CurrentThread.CurrentUICulture = oldCI;
+                Thread.CurrentThread.CurrentUICulture = oldUICI;
 
                 globalValues.parameters.Add(EventParameter.ErrorType, ErrorType.FWDownloadError);
                 globalValues.parameters.Add(EventParameter.Reason, e.Error.Message + " " + _current_disk.firmwareVerNamePair);

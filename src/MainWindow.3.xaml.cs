@@ -730,6 +730,8 @@ namespace SSDScopeApp
             catch (Exception exx)
             {
                 Crashes.TrackError(exx);
+                // Reported as the clone's error, not as its success.
+                throw;
             }
         }
 

@@ -30,6 +30,8 @@ namespace SSDScopeApp
         /// </summary>
         private void bwTabLoad_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // The tab can be loaded again once this load is done.
+            isLoading = false;
             try
             {
                 string[] message = e.Result as string[];

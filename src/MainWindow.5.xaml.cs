@@ -286,7 +286,7 @@ namespace SSDScopeApp
                 // Stop stays disabled while the next partition is being created.
                 this.Dispatcher.Invoke(() =>
                 {
-                    current_progress += (int)part_Clone_Progress.Value;
+                    current_progress = (int)part_Clone_Progress.Value;
                     part_StopCloneBtn.IsEnabled = false;
                 });
 
@@ -515,6 +515,8 @@ namespace SSDScopeApp
             {
                 Crashes.TrackError(ex);
                 Console.WriteLine("An error occurred: " + ex.Message);
+                // The clone worker reports it as the partition's error.
+                throw;
             }
         }
 
@@ -585,7 +587,7 @@ namespace SSDScopeApp
                 string resultMessage = string.Empty;
 
                 // Check for error message in the result from DoWork
-                if (e.Result is string result && result.StartsWith("error:"))
+                if (e.Error == null && e.Result is string result && result.StartsWith("error:"))
                 {
                     // Strips the "error: " prefix that DoWork puts on failure results, leaving
                     // only the message to show.

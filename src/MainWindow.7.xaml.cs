@@ -135,9 +135,9 @@ namespace SSDScopeApp
             ulong BUFF_SIZE;
             int per = 0;
             
-            uint i = i = 0;
+            ulong i = i = 0;
             int result = -100;
-            uint sector_no = 0;
+            ulong sector_no = 0;
             globalValues.isOtherProcessing = true;
             IntPtr hDisk;
             hDisk = Utilities.createDiskHandle(DiskNum);    //createFile lock
@@ -173,7 +173,7 @@ namespace SSDScopeApp
                 per = (int)(cal * 100);
                 ScanDiskBW.ReportProgress(per);
 
-                i = i + (uint)(SECT_NUM * (long)step);       
+                i = i + (ulong)(SECT_NUM * (long)step);       
             }
 
             if (result == 0)
@@ -297,14 +297,22 @@ namespace SSDScopeApp
                 WebClient webClient = new WebClient();
                 webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressCallback);
                 webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompleted);
+                AsyncCompletedEventArgs downloadResult = null;
+                webClient.DownloadFileCompleted += (ss, ee) => downloadResult = ee;
                 if (String.IsNullOrEmpty(AwsUrl)) {
                     e.Result = false;
                     return;
                 }
                 webClient.DownloadFileAsync(new Uri(AwsUrl), zipPath);
-                while (webClient.IsBusy)
+                while (webClient.IsBusy || downloadResult == null)
                 {
                     System.Threading.Thread.Sleep(3000);
+                }
+                // A failed download leaves the USB drive as it is.
+                if (downloadResult.Error != null || downloadResult.Cancelled)
+                {
+                    e.Result = false;
+                    return;
                 }
                 downloadFile.ReportProgress(0);
 
@@ -326,7 +334,7 @@ namespace SSDScopeApp
                 process.StandardInput.WriteLine("EXIT");
                 process.WaitForExit();
                 ProcessStartInfo processInfo = new ProcessStartInfo();
-                processInfo.FileName = Directory.GetCurrentDirectory() + "\\syslinux.exe";
+                processInfo.FileName = directory + "\\syslinux.exe";
                 processInfo.Arguments = "-m -a " + DestinationPath.Replace("\\", string.Empty);
                 processInfo.CreateNoWindow = true;
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;

@@ -78,6 +78,7 @@ namespace SSDScopeApp
                     dest.btn2.Visibility = Visibility.Collapsed;
                     dest.ShowDialog();
 
+                    globalValues.isOtherProcessing = false;
                     EnableTab(true);
 
                     return;
@@ -104,6 +105,7 @@ namespace SSDScopeApp
                     conn.btn2.Visibility = Visibility.Collapsed;
                     conn.ShowDialog();
 
+                    globalValues.isOtherProcessing = false;
                     EnableTab(true);
 
                     return;
@@ -111,7 +113,7 @@ namespace SSDScopeApp
 
                 // The file is chosen by the bitness of the OS, not of this process, and the path
                 // is relative to the current directory.
-                string ODINpath = Directory.GetCurrentDirectory() + "\\Dlls\\"
+                string ODINpath = AppDomain.CurrentDomain.BaseDirectory + "Dlls\\"
                                     + (Environment.Is64BitOperatingSystem?"x64":"Win32")
                                     + "\\ODIN"
                                     + (Environment.Is64BitOperatingSystem ? "64" : "32")
@@ -143,6 +145,7 @@ namespace SSDScopeApp
                     file.btn2.Visibility = Visibility.Collapsed;
                     file.ShowDialog();
 
+                    globalValues.isOtherProcessing = false;
                     EnableTab(true);
 
                     return;
@@ -174,6 +177,7 @@ namespace SSDScopeApp
                     vss.btn2.Visibility = Visibility.Collapsed;
                     vss.ShowDialog();
 
+                    globalValues.isOtherProcessing = false;
                     EnableTab(true);
 
                     return;
@@ -185,7 +189,7 @@ namespace SSDScopeApp
 
                 // The three confirmations are chained through start. Each one is shown only while
                 // start is still true. When no format warning is raised, start stays true and the
-                // erase confirmation comes next.
+                // erase confirmation comes next. A shown one that is closed without OK stops here.
                 bool start = true;
 
                 if (isWarned)
@@ -210,6 +214,7 @@ namespace SSDScopeApp
 
                     msg.btn1.Visibility = Visibility.Collapsed;
                     msg.btn2.Visibility = Visibility.Collapsed;
+                    start = false;
                     msg.ShowDialog();
                 }
 
@@ -235,6 +240,7 @@ namespace SSDScopeApp
 
                     eraseMsg.btn1.Visibility = Visibility.Collapsed;
                     eraseMsg.btn2.Visibility = Visibility.Collapsed;
+                    start = false;
                     eraseMsg.ShowDialog();
                 }
 
@@ -278,6 +284,7 @@ namespace SSDScopeApp
                         // start keeps the value from the erase confirmation.
                         if (systemInterface != "NVME" && destDevice != null && destDevice.deviceInterface == InterfaceType.SCSINVMe)
                         {
+                            start = false;
                             driverMsg.ShowDialog();
                         }
                     }
@@ -347,8 +354,11 @@ namespace SSDScopeApp
             }
             catch (Exception ex)
             {
-                // Exceptions are reported to App Center and not rethrown.
+                // Exceptions are reported to App Center and shown, and the tabs are given back.
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                new MessageWindow(SSDScopeApp.Resources.Resources.notify, ex.Message, "", "OK").ShowDialog();
+                globalValues.isOtherProcessing = false;
+                EnableTab(true);
             }
         }
 
@@ -543,6 +553,12 @@ namespace SSDScopeApp
 
         private void bwSelChanged_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed size query leaves no result, and nothing is shown for the selection.
+            if (e.Result == null)
+            {
+                tab_clone_fa.Visibility = Visibility.Collapsed;
+                return;
+            }
             cloneSelChangeReturnStruc res = (cloneSelChangeReturnStruc)e.Result;
 
             int driveCnt = res.driveCnt;
@@ -684,8 +700,6 @@ namespace SSDScopeApp
             tab_clone_fa.Visibility = Visibility.Visible;
             tab_clone_grid.Visibility = Visibility.Collapsed;
             bwTabLoad.RunWorkerAsync();
-
-            isLoading = false;
         }
 
         /// <summary>

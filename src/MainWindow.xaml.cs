@@ -728,7 +728,7 @@ namespace SSDScopeApp
                 {
                     // Only the part before the first '.' is parsed, so "38.5" gives 38. Values
                     // outside -50..150 reject the whole device, not just the reading.
-                    if (int.TryParse(temperatureItem.content.Split('.')[0], out int tempValue))
+                    if (temperatureItem != null && int.TryParse(temperatureItem.content.Split('.')[0], out int tempValue))
                     {
                         if (tempValue < -50 || tempValue > 150)
                         {
@@ -741,7 +741,7 @@ namespace SSDScopeApp
                     }
                     else
                     {
-                        Utilities.writeLog_DeviceDetect($"Invalid temperature format: {temperatureItem.content}");
+                        Utilities.writeLog_DeviceDetect($"Invalid temperature format: {temperatureItem?.content}");
                         return false;
                     }
 

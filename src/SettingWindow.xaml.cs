@@ -29,6 +29,7 @@ namespace SSDScopeApp
                 System.IO.StreamReader file = new System.IO.StreamReader(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + "LangTest.txt");
 
                 String lang = file.ReadLine();
+                file.Close();
                 var ci = new System.Globalization.CultureInfo(lang.Trim());
                 // This changes the UI thread's culture, so it also applies to windows created on
                 // that thread afterwards.

@@ -192,9 +192,11 @@ namespace SSDScopeApp
                 process.StandardInput.Close();
 
 
-                // Read the output and error streams
+                // Read the output and error streams; the error stream is read alongside, so
+                // neither pipe can fill while the other is read.
+                System.Threading.Tasks.Task<string> errorRead = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorRead.Result;
 
                 // Waits only after both streams are drained, so the child cannot stall on a full
                 // pipe while we wait.

@@ -680,7 +680,9 @@ namespace SSDScopeApp
                 }
 
                 process.WaitForExit();
-                return process.ExitCode == 0;
+                int exitCode = process.ExitCode;
+                process.Dispose();
+                return exitCode == 0;
             }
             catch (Exception ex)
             {

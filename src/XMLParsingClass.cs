@@ -826,7 +826,9 @@ namespace SSDScopeApp
 
                 while (xmlFW != FW)
                 {
-                    xmlReader.ReadToFollowing("FW");
+                    // Neither the firmware nor a Default entry is listed.
+                    if (!xmlReader.ReadToFollowing("FW"))
+                        return false;
                     xmlReader.MoveToFirstAttribute();
                     xmlFW = xmlReader.Value;
 

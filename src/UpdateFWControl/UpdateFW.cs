@@ -124,8 +124,8 @@ namespace UpdateFWControl
             str_read_Number = str_read_Number.Trim();
             nLen = str_read_Number.Length;
 
-            str_encoder = str_read_Number.Substring(0, 1);
-            string str_encoder2 = str_read_Number.Substring(1, 1);
+            str_encoder = nLen > 0 ? str_read_Number.Substring(0, 1) : "";
+            string str_encoder2 = nLen > 1 ? str_read_Number.Substring(1, 1) : "";
 
             if ((nLen == 12) && (str_encoder == "0") && (str_encoder2 == "0")) //eg.008146(JM)
             {

@@ -80,6 +80,7 @@ namespace SSDScopeApp.Tests
             fileName = version = "";
             Assert.False(FWUpdate.update_FW("ED8379000001", "S0T2", "TS256GSSD230S", ref fileName, ref version));
             Assert.Equal(("", ""), (fileName, version));
+            Assert.False(FWUpdate.update_FW("", "S0T1", "TS256GSSD230S", ref fileName, ref version));
         }
 
         [Fact]
@@ -141,6 +142,7 @@ namespace SSDScopeApp.Tests
             Assert.Equal(cloud.BaseAddress + "files/SSD230S_S0T2.zip", downloadURL);
             Assert.False(new UpdateFWControl.UpdateFW().update_FW("ED8379000001", "S0T2", "TS256GSSD230S", false, ref downloadURL));
             Assert.False(new UpdateFWControl.UpdateFW().update_FW("ED8379000001", "S0T2.1", "TS256GSSD230S", false, ref downloadURL));
+            Assert.False(new UpdateFWControl.UpdateFW().update_FW("", "S0T1", "TS256GSSD230S", false, ref downloadURL));
             // The portal's address is http; only an https address is downloaded.
             Assert.False(new UpdateFWControl.UpdateFW().Download(cloud.BaseAddress + "files/SSD230S_S0T2.zip", Path.GetTempPath()));
 

@@ -38,9 +38,15 @@ namespace SSDScopeApp.Tests
             string noDefault = ModelXml.Text.Replace("\"Default\"", "\"S0T1\"");
             string[] smart = null;
             string erase = "";
-            Task<bool> lookup = Task.Run(() => new ParseXml.ParseDefinedSetting().GetFunctionalData("NVMECTL", "S0T2", ref smart, ref erase, noDefault));
-            Assert.True(lookup.Wait(10000), "the firmware lookup never ended");
-            Assert.False(lookup.Result);
+            foreach (Task<bool> lookup in new[]
+            {
+                Task.Run(() => new ParseXml.ParseDefinedSetting().GetFunctionalData("NVMECTL", "S0T2", ref smart, ref erase, noDefault)),
+                Task.Run(() => XmlParsingClass.GetFunctionalData("NVMECTL", "S0T2", noDefault, ref smart))
+            })
+            {
+                Assert.True(lookup.Wait(10000), "the firmware lookup never ended");
+                Assert.False(lookup.Result);
+            }
         }
     }
 }
