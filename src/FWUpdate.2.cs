@@ -63,8 +63,8 @@ namespace SSDScopeApp
 
             source = source.Trim();
             index_subString = source.Length;
-            str_temp0 = source.Substring(0, 1);
-            str_temp1 = source.Substring(1, 1);
+            str_temp0 = index_subString > 0 ? source.Substring(0, 1) : string.Empty;
+            str_temp1 = index_subString > 1 ? source.Substring(1, 1) : string.Empty;
 
 
             if (index_subString == 12 && str_temp0 == "0" && str_temp1 == "0")
@@ -136,6 +136,7 @@ namespace SSDScopeApp
                 string response = string.Empty;
 
                 CultureInfo oldCi = Thread.CurrentThread.CurrentCulture;   
+                CultureInfo oldUICi = Thread.CurrentThread.CurrentUICulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");                                          //設定程式執行緒所使用的地區資訊
 
@@ -148,7 +149,7 @@ namespace SSDScopeApp
                     System.Console.WriteLine(ex.Message);
                 }
                 Thread.CurrentThread.CurrentCulture = oldCi;                                                                 //還原為本機地區資訊
-                Thread.CurrentThread.CurrentUICulture = oldCi;
+                Thread.CurrentThread.CurrentUICulture = oldUICi;
 
                 result = response;
             }
@@ -318,6 +319,7 @@ namespace SSDScopeApp
                 string response = string.Empty;
 
                 CultureInfo oldCi = Thread.CurrentThread.CurrentCulture;
+                CultureInfo oldUICi = Thread.CurrentThread.CurrentUICulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");                                          //設定程式執行緒所使用的地區資訊
 
@@ -335,7 +337,7 @@ namespace SSDScopeApp
                     System.Console.WriteLine(ex.Message);
                 }
                 Thread.CurrentThread.CurrentCulture = oldCi;                                                                 //還原為本機地區資訊
-                Thread.CurrentThread.CurrentUICulture = oldCi;
+                Thread.CurrentThread.CurrentUICulture = oldUICi;
 
                 result = response;
             }
@@ -350,6 +352,7 @@ namespace SSDScopeApp
             string fileName = Utilities.getURLFilename(dlURL);
             
             CultureInfo oldCi = Thread.CurrentThread.CurrentCulture;
+            CultureInfo oldUICi = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");                               //設定語系為English
 
@@ -371,7 +374,7 @@ namespace SSDScopeApp
             }
 
             Thread.CurrentThread.CurrentCulture = oldCi;
-            Thread.CurrentThread.CurrentUICulture = oldCi;                                                  //恢復語系
+            Thread.CurrentThread.CurrentUICulture = oldUICi;                                                  //恢復語系
 
         }
 
@@ -420,11 +423,12 @@ namespace SSDScopeApp
                 fwDownloadBtn.Content = SSDScopeApp.Resources.Resources.download;
 
                 CultureInfo oldCi = Thread.CurrentThread.CurrentCulture;
+                CultureInfo oldUICi = Thread.CurrentThread.CurrentUICulture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
                 globalValues.Gtracker.trackEventAsync("Web Api Error", "FW Download Error", e.Error.Message, _current_disk.firmwareVerNamePair);
                 Thread.CurrentThread.CurrentCulture = oldCi;
-                Thread.CurrentThread.CurrentUICulture = oldCi;
+                Thread.CurrentThread.CurrentUICulture = oldUICi;
             }
             else
             {

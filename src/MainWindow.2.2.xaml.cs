@@ -635,6 +635,11 @@ namespace SSDScopeApp
             List<string> attributesValue_temp = Utilities.stringArray2List(AttributesValue);
             // Only the integer part of the temperature value is kept. For example, "38.5" becomes
             // "38".
+            if (i01 >= AttributesValue.Length)
+            {
+                Utilities.writeLog_DeviceDetect("no temperature attribute (not add)");
+                return false;
+            }
             String temperature = AttributesValue[i01].Split('.')[0];
 
             // Readings above 150 or below -50 °C are treated as bad data, and the device is not

@@ -581,11 +581,12 @@ namespace SSDScopeApp
                     }
                 }
             }
-            catch (Exception ex)   // sometimes para txt data is empty (error) so to ignore error.
+            catch (Exception ex)
             {
-                // Any exception ends the worker here instead of reaching RunWorkerCompleted as
-                // e.Error, so the completion handler then treats it as a normal finish.
+                // Any exception is reported, then reaches RunWorkerCompleted as e.Error, so the
+                // clone is not shown as finished.
                 Crashes.TrackError(ex);
+                throw;
             }
         }
 

@@ -132,14 +132,14 @@ namespace SSDScopeApp
             // The count is in 512-byte sectors, and the cast keeps only the low 8 bits; 4096 bytes
             // gives 8, while 256 sectors becomes 0.
             taskFileIn.Count = (byte)(BufferSize / 512);
-            // Only the low 24 bits of the LBA reach the three address registers; higher bits are
-            // dropped.
+            // LBA bits 0-23 go in the three address registers and bits 24-27 in the device
+            // register's low nibble.
             taskFileIn.Sector_Number_Register = (byte)(LBA & 0xFF);
             taskFileIn.Cylinder_Low_Register = (byte)((LBA >> 8) & 0xFF);
             taskFileIn.Cylinder_High_Register = (byte)((LBA >> 16) & 0xFF);
             // Bit 6 of the device register selects LBA addressing rather than cylinder, head and
             // sector addressing.
-            taskFileIn.Devic_Register = 0x40;
+            taskFileIn.Devic_Register = (byte)(0x40 | ((LBA >> 24) & 0x0F));
             // In the ATA command set, 0xC8 is READ DMA.
             taskFileIn.Command = 0xC8;
             taskFileIn.Reserved = 0x00;

@@ -46,6 +46,7 @@ namespace SSDScopeApp
                 dest.btn1.Visibility = Visibility.Hidden;
                 dest.btn2.Visibility = Visibility.Hidden;
                 dest.ShowDialog();
+                globalValues.isOtherProcessing = false;
                 EnableTab(true);
             }
             else
@@ -65,12 +66,13 @@ namespace SSDScopeApp
                     conn.btn1.Visibility = Visibility.Hidden;
                     conn.btn2.Visibility = Visibility.Hidden;
                     conn.ShowDialog();
+                    globalValues.isOtherProcessing = false;
                     EnableTab(true);
                 }
                 else
                 {
                     // Determine Os bias
-                    String file_Full_Path = System.IO.Directory.GetCurrentDirectory() + "\\Dlls\\" + (Environment.Is64BitOperatingSystem ? "x64" : "Win32") + "\\ODIN" + (Environment.Is64BitOperatingSystem ? "64" : "32") + ".exe";
+                    String file_Full_Path = AppDomain.CurrentDomain.BaseDirectory + "Dlls\\" + (Environment.Is64BitOperatingSystem ? "x64" : "Win32") + "\\ODIN" + (Environment.Is64BitOperatingSystem ? "64" : "32") + ".exe";
                     file = GetMsgWindow(SSDScopeApp.Resources.Resources.information,
                         "Dlls\\" + (Environment.Is64BitOperatingSystem ? "x64" : "Win32") + "\\ODIN" + (Environment.Is64BitOperatingSystem ? "64" : "32") + ".exe " + SSDScopeApp.Resources.Resources.not_found);
                     file.Owner = this;
@@ -86,6 +88,7 @@ namespace SSDScopeApp
                         file.btn1.Visibility = Visibility.Hidden;
                         file.btn2.Visibility = Visibility.Hidden;
                         file.ShowDialog();
+                        globalValues.isOtherProcessing = false;
                         EnableTab(true);
                     }
                     else
@@ -112,6 +115,7 @@ namespace SSDScopeApp
                             vss.btn1.Visibility = Visibility.Hidden;
                             vss.btn2.Visibility = Visibility.Hidden;
                             vss.ShowDialog();
+                            globalValues.isOtherProcessing = false;
                             EnableTab(true);
                         }
                         else
@@ -140,13 +144,15 @@ namespace SSDScopeApp
                                 };
                                 msg.btn1.Visibility = Visibility.Hidden;
                                 msg.btn2.Visibility = Visibility.Hidden;
+                                start = false;
                                 msg.ShowDialog();
                             }
 
                             eraseMsg = GetMsgWindow(SSDScopeApp.Resources.Resources.information, SSDScopeApp.Resources.Resources.clone_clean_msg);
                             eraseMsg.Owner = this;
                             // The erase confirmation is only asked when the user did not cancel
-                            // the format warning. Cancelling either dialog leaves start false.
+                            // the format warning. Cancelling or closing either dialog leaves start
+                            // false.
                             if (start)
                             {
                                 Grid g = eraseMsg.btn1.Parent as Grid;
@@ -165,11 +171,12 @@ namespace SSDScopeApp
                                 };
                                 eraseMsg.btn1.Visibility = Visibility.Hidden;
                                 eraseMsg.btn2.Visibility = Visibility.Hidden;
+                                start = false;
                                 eraseMsg.ShowDialog();
                             }
                             
-                            // Both refusal paths re-enable the tab and clear isOtherProcessing.
-                            // The error dialogs above only re-enable the tab.
+                            // Both refusal paths re-enable the tab and clear isOtherProcessing,
+                            // as the error dialogs above do.
                             if (!start)
                             {
                                 globalValues.isOtherProcessing = false;
@@ -317,7 +324,9 @@ namespace SSDScopeApp
             // ProgressChanged runs on the UI thread. The first progress report from bwSelChanged
             // carries the target index as UserState, and this uses it to start the partition
             // listing while the size queries are still running.
-            bwGDriveParts.RunWorkerAsync((int)e.UserState);
+            // Only the newest selection's worker lists the partitions, once.
+            if (sender == bwSelChanged && !bwGDriveParts.IsBusy)
+                bwGDriveParts.RunWorkerAsync((int)e.UserState);
 
         }
 
@@ -338,6 +347,9 @@ namespace SSDScopeApp
         private void bwGDriveParts_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             String returnStr = (string)e.Result;
+            // A failed bridge call leaves no result, and nothing is listed.
+            if (returnStr == null)
+                return;
             String[] arrParts = returnStr.Split(';');
             DestInfo.Text = string.Empty;
             // An "unused" reply has the form "unused;<bytes>", showing one unused block and its
@@ -390,8 +402,13 @@ namespace SSDScopeApp
 
         private void bwSelChanged_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // If DoWork failed, Result was never set. The error was only reported there, and no
-            // struct is available here.
+            // If DoWork failed, Result was never set. The error was only reported there, and
+            // nothing is shown for the selection.
+            if (e.Result == null)
+            {
+                tab_clone_fa.Visibility = Visibility.Hidden;
+                return;
+            }
             cloneSelChangeReturnStruc selChangeReturn = (cloneSelChangeReturnStruc)e.Result;
             int iPCSrc = selChangeReturn.driveCnt;
             int dSrc = selChangeReturn.sourceIdx;

@@ -482,7 +482,9 @@ namespace SSDScopeApp
         /// </summary>
         private void bwSelChanged_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            bwGDriveParts.RunWorkerAsync(e.UserState);
+            // Only the newest selection's worker lists the partitions, once.
+            if (sender == bwSelChanged && !bwGDriveParts.IsBusy)
+                bwGDriveParts.RunWorkerAsync(e.UserState);
         }
 
         private void bwGDriveParts_DoWork(object sender, DoWorkEventArgs e)

@@ -147,7 +147,7 @@ namespace SSDScopeApp
                     myRead.Close();
                 }
                 if (cus_list.Length == 1000)
-                    Array.Resize(ref cus_list, 0);
+                    Array.Resize(ref cus_list, i);
                 myRead.Close();
             }            
         }
@@ -662,7 +662,9 @@ namespace SSDScopeApp
                 string FW_attribute = string.Empty;
                 while (FW_attribute != FW)
                 {
-                    myRead.ReadToFollowing("FW");
+                    // Neither the firmware nor a Default entry is listed.
+                    if (!myRead.ReadToFollowing("FW"))
+                        return false;
                     myRead.MoveToFirstAttribute();
                     FW_attribute = myRead.Value;
                     if (FW_attribute == "Default")
