@@ -28,12 +28,12 @@ namespace Common
             Utilities.writeLog("ErrorLog.txt", message);
         }
 
-        public IntPtr Create_Hnadle(string phyDrive)
+        public IntPtr Create_Handle(string phyDrive)
         {
             return Utilities.createDiskHandle(phyDrive);
         }
 
-        public IntPtr Create_NVMeHnadle(string phyDrive)
+        public IntPtr Create_NVMeHandle(string phyDrive)
         {
             return Utilities.createDiskHandle(phyDrive);
         }

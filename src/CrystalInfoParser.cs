@@ -299,12 +299,12 @@ namespace SSDScopeApp
             int retry = 0;
             global_var.phy_disk = phy_disk.Replace(" ", "");
             System.IntPtr handle = System.IntPtr.Zero;
-            handle = common.Create_Hnadle(phy_disk);
+            handle = common.Create_Handle(phy_disk);
             // A handle of -1 is retried up to 10 more times, one second apart, so an absent drive
             // can stall this call for about 10 seconds.
             for (; handle.ToString() == "-1" && retry < 10; retry++)//to avoid "Create_Handle"fail or the value of handle is -1
             {
-                handle = common.Create_Hnadle(phy_disk);//try to get a handle for 10 times if the value of handle is -1 
+                handle = common.Create_Handle(phy_disk);//try to get a handle for 10 times if the value of handle is -1 
                 System.Threading.Thread.Sleep(1000);
             }
             int protocol_type = -1;

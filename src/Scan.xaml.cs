@@ -89,7 +89,7 @@ namespace SSDScopeApp
                 global_var.CrystalInfo.TryGetValue(global_var.disk_key_list[global_var.selectIndex], out info);
             bool isUSB = info != null && info.Interface != null && info.Interface.Contains("USB");
 
-            IntPtr handle = common.Create_Hnadle(global_var.phy_disk);
+            IntPtr handle = common.Create_Handle(global_var.phy_disk);
             try
             {
                 int result = scanDisk.ScanDrive(handle, global_var.MaxLBA, step, isUSB, () => global_var.scanStopFlag, ScanWorker.ReportProgress);

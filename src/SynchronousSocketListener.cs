@@ -140,7 +140,7 @@ namespace SSDScopeApp
                 {
                     string phyDisk = disk.Substring(0, disk.IndexOf("-"));
                     ulong maxLBA = UtilityFunctions.GetPhysicalDriveSize(phyDisk) / 512;
-                    IntPtr handle = common.Create_Hnadle(phyDisk);
+                    IntPtr handle = common.Create_Handle(phyDisk);
                     int result = scanDisk.ScanDrive(handle, maxLBA, 100, false, () => false, progress => { });
                     ATA.ATAClass.CloseHandle(handle);
                     answer.AppendLine(disk + ": " + (result == 0 ? SSDScopeApp.Resources.Resources.scan_success

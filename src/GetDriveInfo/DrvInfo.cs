@@ -436,7 +436,7 @@ namespace GetDriveInfo
             physicalDrive = physicalDrive.Replace(" ", "");
             // The handle is closed after the single command. The path has all spaces removed
             // first.
-            IntPtr fHandle = common.Create_NVMeHnadle(physicalDrive);
+            IntPtr fHandle = common.Create_NVMeHandle(physicalDrive);
             ATA.ATAClass ataClass = new ATA.ATAClass();
             byte[] array = new byte[1024];
             array[0] = 194;

@@ -108,7 +108,7 @@ namespace SecurityErase
             tf.Cylinder_High_Register = 0xC2;
             tf.Command = (byte)0xB0;
 
-            IntPtr hDevice = common.Create_Hnadle(full_Phy);
+            IntPtr hDevice = common.Create_Handle(full_Phy);
 
             if (hDevice == IntPtr.Zero)
             {
@@ -192,7 +192,7 @@ namespace SecurityErase
                     }
                 }
 
-                IntPtr hDevice = common.Create_Hnadle(full_Phy);
+                IntPtr hDevice = common.Create_Handle(full_Phy);
                 MemSet(buffer, 0, 512);
                 ata.idenfityDevice(hDevice, ref buffer);
                 bool vendorIdentify = false;
