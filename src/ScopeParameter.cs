@@ -111,7 +111,7 @@ namespace SSDScopeApp
         public static bool scanComplete;
 
         public static double SPseqRead, SPseqWrite, SPrandRead, SPrandWrite;
-        public static int SPisCancle;
+        public static int SPisCancel;
         public static bool SPComplete;
 
         public static bool TRIMEnable;
@@ -180,7 +180,7 @@ namespace SSDScopeApp
         public static string[] FW_UID = new string[16];
 
         //Notification timer
-        public static System.Windows.Forms.Timer notift_timer;
+        public static System.Windows.Forms.Timer notify_timer;
 
         /// <summary>
         /// Three slots each; index i in before pairs with index i in after.
@@ -196,12 +196,12 @@ namespace SSDScopeApp
         public static Int32 ServerPort = -1;
         public static string sSecretKey = "KEY_HERE";
         
-        public static string clintIP = "";
+        public static string clientIP = "";
         public static string clientPort = "";
 
-        //Send server command for clint
+        //Send server command for client
         public static string[] content = { "", "", "", "", "", "", "", "" };
-        public static bool isClintConnected = false;
+        public static bool isClientConnected = false;
         public static bool isCommandSuccess = false;
         /// <summary>
         /// Used as a timeout count; its unit is set by the code that reads it.

@@ -30,9 +30,9 @@ namespace SSDScopeApp
             try
             {
                 IPEndPoint remote = (IPEndPoint)handler.RemoteEndPoint;
-                global_var.clintIP = remote.Address.ToString();
+                global_var.clientIP = remote.Address.ToString();
                 global_var.clientPort = remote.Port.ToString();
-                global_var.isClintConnected = true;
+                global_var.isClientConnected = true;
 
                 byte[] bytes = new byte[1024];
                 int received = handler.Receive(bytes);
@@ -44,7 +44,7 @@ namespace SSDScopeApp
             {
                 handler.Shutdown(SocketShutdown.Both);
                 handler.Close();
-                global_var.isClintConnected = false;
+                global_var.isClientConnected = false;
             }
         }
 

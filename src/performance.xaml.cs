@@ -125,9 +125,9 @@ namespace SSDScopeApp
                 testFlag = !testFlag;
                 if (testFlag == true)
                 {
-                    // SPisCancle is reset to 0 on start and set to 1 on stop. Nothing in this page
+                    // SPisCancel is reset to 0 on start and set to 1 on stop. Nothing in this page
                     // reads it back; the worker stays busy until the benchmark sequence returns.
-                    global_var.SPisCancle = 0;
+                    global_var.SPisCancel = 0;
                     global_var.lockMSG = SSDScopeApp.Resources.Resources.lbl_sequence_testing;
                     // Refreshes tab enabling so other tabs see the new lockMSG.
                     global_var.layout.SplitItems.TabEnable_LayoutUpdated();
@@ -149,7 +149,7 @@ namespace SSDScopeApp
                     // Stopping only resets the button and shows "Stopping" through the progress
                     // handler. Results are not marked incomplete here; RunWorkerCompleted still
                     // displays them if all four benchmarks finished.
-                    global_var.SPisCancle = 1;
+                    global_var.SPisCancel = 1;
                     TestBtn.Content = SSDScopeApp.Resources.Resources.start;
                     TestMsg.Text = "";
                     PTResult ptr = new PTResult();

@@ -655,7 +655,7 @@ namespace SSDScopeApp.Pages
             global_var.SPseqWrite = 0;
             global_var.SPrandRead = 0;
             global_var.SPrandWrite = 0;
-            global_var.SPisCancle = 0;
+            global_var.SPisCancel = 0;
             global_var.SPComplete = false;
 
             global_var.TRIMEnable = false;
