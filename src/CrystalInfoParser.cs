@@ -123,7 +123,7 @@ namespace SSDScopeApp
                                         case "SerialNumber": CDI.Serial_Number = tokens[1]; break;
                                         case "DiskSize": CDI.Disk_Size = tokens[1]; break;
                                         case "BufferSize": CDI.Buffer_Size = tokens[1]; break;
-                                        case "QueueDepth": CDI.Queue_Path = tokens[1]; break;
+                                        case "QueueDepth": CDI.Queue_Depth = tokens[1]; break;
                                         case "#ofSectors": CDI.Number_Of_Sectors = tokens[1]; break;
                                         case "RotationRate": CDI.Rotation_Rate = tokens[1]; break;
                                         case "Interface": CDI.Interface = tokens[1]; break;
@@ -144,7 +144,7 @@ namespace SSDScopeApp
                                             break;
                                     }
                                 }
-                                // The same object was registered at line 94, so this call
+                                // The same object was registered above, so this call
                                 // re-stores it under the same key.
                                 UpdateCurrentDiskInfo(currentDisk, CDI);
                             }
@@ -154,7 +154,7 @@ namespace SSDScopeApp
                         // read last.
                         if (line.Contains("-- IDENTIFY_DEVICE --"))
                         {
-                            List<byte> smart_Data = new List<byte>();
+                            List<byte> id_Data = new List<byte>();
                             // Skips the column header row of the hex dump.
                             file.ReadLine();
                             while (!String.IsNullOrEmpty(line = file.ReadLine()))
@@ -167,11 +167,11 @@ namespace SSDScopeApp
                                     if (!dataByte.Contains(":"))
                                     {
                                         foreach (byte i in ID_ToByteArray(dataByte))
-                                            smart_Data.Add(i);
+                                            id_Data.Add(i);
                                     }
                                 }
                             }
-                            CDI.ID_Table = smart_Data.ToArray();
+                            CDI.ID_Table = id_Data.ToArray();
                             UpdateCurrentDiskInfo(currentDisk, CDI);
                         }
 
@@ -404,20 +404,20 @@ namespace SSDScopeApp
                 return true;
             }
 
-            String CrltName = "";
+            String CtrlName = "";
             // The controller name in SMART bytes 400 to 409 is read in plain order, without
             // swapping.
             for (int i = 400; i < 410; i = i + 2)
             {
                 if (smartTable[i] != 0x00 || smartTable[i+1] != 0x00)
                 {
-                    CrltName = CrltName + Convert.ToString((char)smartTable[i]) + Convert.ToString((char)smartTable[i + 1]);
+                    CtrlName = CtrlName + Convert.ToString((char)smartTable[i]) + Convert.ToString((char)smartTable[i + 1]);
                 }
             }
-            CrltName = CrltName.Replace("\0", "").Trim();
-            common.writeProcessLog("Crystal - CheckProtocol() - controller:" + CrltName + "\n");
+            CtrlName = CtrlName.Replace("\0", "").Trim();
+            common.writeProcessLog("Crystal - CheckProtocol() - controller:" + CtrlName + "\n");
 
-            if (CrltName.Contains("JMF") || CrltName.Contains("TS"))
+            if (CtrlName.Contains("JMF") || CtrlName.Contains("TS"))
             {
                 return true;
             }
@@ -479,7 +479,7 @@ namespace SSDScopeApp
             foreach (ManagementObject physical_disk in moSearcher.Get())
             {
                 Boolean is_exist = false;
-                byte[] identica = new byte[512];
+                byte[] id_table = new byte[512];
                 byte[] smart = new byte[512];
                 string physical_id = physical_disk["Name"].ToString();
 
@@ -494,7 +494,7 @@ namespace SSDScopeApp
 
                 if (!(is_exist))
                 {
-                    int protocol_type = GetCFSeriesData(physical_id, ref smart, ref identica);
+                    int protocol_type = GetCFSeriesData(physical_id, ref smart, ref id_table);
                     if (protocol_type > -1)
                     {
                         device_count++;
@@ -506,18 +506,18 @@ namespace SSDScopeApp
                             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                             for (int i = 24; i <= 63; i++)
                             {
-                                if (identica[i].Equals(0))
+                                if (id_table[i].Equals(0))
                                 {
                                     break;
                                 }
-                                disk_name += asciiEncoding.GetString(identica, i, 1);
+                                disk_name += asciiEncoding.GetString(id_table, i, 1);
                             }
                         }
                         else
                         {
                             for (int i = 54; i < 93; i = i + 2)
                             {
-                                disk_name = disk_name + Convert.ToString((char)identica[i + 1]) + Convert.ToString((char)identica[i]);
+                                disk_name = disk_name + Convert.ToString((char)id_table[i + 1]) + Convert.ToString((char)id_table[i]);
                             }
                         }
                         disk_name = disk_name.Trim();
@@ -528,7 +528,7 @@ namespace SSDScopeApp
 
                         CDI = new CrystalDiskInfo();
                         CDI.PhysicalDrive = physical_id;
-                        CDI.ID_Table = identica;
+                        CDI.ID_Table = id_table;
                         CDI.SMART_Table = smart;
                         if(protocol_type==2)
                         {
@@ -563,7 +563,7 @@ namespace SSDScopeApp
         public string Serial_Number = "";
         public string Disk_Size = "";
         public string Buffer_Size = "";
-        public string Queue_Path = "";
+        public string Queue_Depth = "";
         public string Number_Of_Sectors = "";
         public string Rotation_Rate = "";
         public string Interface = "";

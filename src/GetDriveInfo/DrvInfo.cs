@@ -158,11 +158,11 @@ namespace GetDriveInfo
 
             foreach (string s in disk_list)
             {
-                string threeDisk = " (";
+                string driveLetters = " (";
                 string st = s.Substring(0, s.IndexOf("-"));
                 if (st == "RAID")
                 {
-                    threeDisk = "";
+                    driveLetters = "";
                 }
                 else
                 {
@@ -176,25 +176,25 @@ namespace GetDriveInfo
                     {
                         if (common.Get_Phy_num(dl) == driveNumber)
                         {
-                            threeDisk += dl + ":";
+                            driveLetters += dl + ":";
                         }
                     }
                     // " (" is 2 characters, so a length over 3 means at least one letter was
                     // added. For example, " (C:" becomes " (C:)". Without a letter the suffix is
                     // dropped.
-                    if (threeDisk.Length > 3)
+                    if (driveLetters.Length > 3)
                     {
-                        threeDisk += ")";
+                        driveLetters += ")";
                     }
                     else
                     {
-                        threeDisk = "";
+                        driveLetters = "";
                     }
                 }
 
                 // Example: "\\.\PHYSICALDRIVE0-TS120GMTS820S" with C: mapped gives "TS120GMTS820S
                 // (C:)".
-                d_list[index] = s.Substring(s.IndexOf("-") + 1, s.Length - s.IndexOf("-") - 1) + threeDisk;
+                d_list[index] = s.Substring(s.IndexOf("-") + 1, s.Length - s.IndexOf("-") - 1) + driveLetters;
                 index++;
             }
 
@@ -378,7 +378,7 @@ namespace GetDriveInfo
             // and stops at the first zero byte.
             for (int s = 4; s <= 23; s++)  //序號基準位址為4
             {
-                if (Convert.ToInt16(obj[s]) == 0)
+                if (obj[s] == 0)
                     break;
                 str_SN = str_SN + AsciiEncoding.GetString(obj, s, 1);
             }
@@ -578,13 +578,13 @@ namespace GetDriveInfo
             SortLengthArray(ref std_product);
             SortLengthArray(ref cus_product);
 
-            foreach (string std_tabStirng in std_product)
+            foreach (string std_tabString in std_product)
             {
                 // Only the model is upper-cased, so list entries must already be upper case to
                 // match. Standard products are checked before custom ones.
-                if (modelName.ToUpper().Contains(std_tabStirng) && std_tabStirng != "" && std_tabStirng != null)
+                if (modelName.ToUpper().Contains(std_tabString) && std_tabString != "" && std_tabString != null)
                 {
-                    deviceType = std_tabStirng;
+                    deviceType = std_tabString;
                     common.writeProcessLog("GetProductType() - Device Type : " + deviceType + "\n");
                     return true;
                 }
@@ -726,24 +726,24 @@ namespace GetDriveInfo
                 for (int i = 0; i < smart_list.Length; i++)
                 {
 
-                    int len = 1;
+                    int nextPosition = 1;
                     int offsetPosition = -1;
                     // A JM line looks like "ID,offset,feature;offset,feature;…". Only the first
                     // segment gets the ID; later segments get "" and become extra rows under the
                     // same attribute.
-                    int weizhi = smart_list[i].IndexOf(",");
-                    if (weizhi > 0)
+                    int position = smart_list[i].IndexOf(",");
+                    if (position > 0)
                     {
-                        smart_id[j] = smart_list[i].Substring(0, weizhi).Replace("0X", "").Replace("0x", "");
+                        smart_id[j] = smart_list[i].Substring(0, position).Replace("0X", "").Replace("0x", "");
 
-                        while (len > 0)
+                        while (nextPosition > 0)
                         {
                             // Each segment must end with ";". Text after the last ";" is not read,
                             // and the loop ends when no further ";" is found.
-                            len = smart_list[i].IndexOf(";", weizhi + 1);
-                            if (len > 0)
+                            nextPosition = smart_list[i].IndexOf(";", position + 1);
+                            if (nextPosition > 0)
                             {
-                                string offsetTemp = smart_list[i].Substring(weizhi + 1, len - weizhi - 1);
+                                string offsetTemp = smart_list[i].Substring(position + 1, nextPosition - position - 1);
                                 offsetPosition = offsetTemp.IndexOf(",");
                                 // The offset is either a single byte index such as "5" or a range
                                 // such as "5-10"; see getJMISmartTableData.
@@ -753,7 +753,7 @@ namespace GetDriveInfo
                                 if (smart_id[j] == null)
                                     smart_id[j] = "";
 
-                                weizhi = len;
+                                position = nextPosition;
                                 j++;
                             }                            
                         }
@@ -778,11 +778,11 @@ namespace GetDriveInfo
 
                 for (int i = 0; i < smart_id.Length; i++)
                 {
-                    int weizhi = smart_list[i].IndexOf(",");
-                    if (weizhi > 0)
+                    int position = smart_list[i].IndexOf(",");
+                    if (position > 0)
                     {
-                        smart_id[i] = smart_list[i].Substring(0, weizhi).Replace("0X", "").Replace("0x", "");
-                        smart_feature[i] = smart_list[i].Substring(weizhi + 1, smart_list[i].Length - weizhi - 1);
+                        smart_id[i] = smart_list[i].Substring(0, position).Replace("0X", "").Replace("0x", "");
+                        smart_feature[i] = smart_list[i].Substring(position + 1, smart_list[i].Length - position - 1);
                     }
                 }
 
@@ -797,11 +797,11 @@ namespace GetDriveInfo
 
                 for (int i = 0; i < smart_list.Length; i++)
                 {
-                    int weizhi = smart_list[i].IndexOf(",");
-                    if (weizhi > 0)
+                    int position = smart_list[i].IndexOf(",");
+                    if (position > 0)
                     {
-                        smart_id[i] = smart_list[i].Substring(0, weizhi).Replace("0X", "").Replace("0x", "");
-                        smart_feature[i] = smart_list[i].Substring(weizhi + 1, smart_list[i].Length - weizhi - 1);
+                        smart_id[i] = smart_list[i].Substring(0, position).Replace("0X", "").Replace("0x", "");
+                        smart_feature[i] = smart_list[i].Substring(position + 1, smart_list[i].Length - position - 1);
                     }
                 }
 
@@ -843,15 +843,13 @@ namespace GetDriveInfo
         private string getNVMeSmartTableData(byte[] SmartTableArray, int begin, int finish)
         {
             UInt64 smartData = 0;
-            string tempString;
 
             for (int k = finish; k >= begin; k--)
             {
                 smartData = (smartData << 8) + SmartTableArray[k];
             }
 
-            tempString = smartData.ToString();
-            return tempString;
+            return smartData.ToString();
         }
 
         private void PeriodicMonitorDevice(string[] smart_feature, string[] smart_content, ref string health)
@@ -973,11 +971,11 @@ namespace GetDriveInfo
 
         private string getSMISmartTableData(int Address, byte[] SmartTableArray)
         {
-            int smartData = 0, littleEndian;
+            int smartData = 0, rawLength;
             string tempString;
 
-            littleEndian = 4;
-            for (int k = littleEndian - 1; k >= 0; k--)
+            rawLength = 4;
+            for (int k = rawLength - 1; k >= 0; k--)
             {
                 // The raw value is the 4 bytes at entry offsets 5–8, little-endian. For example,
                 // 10 27 00 00 → 10000. If the top byte is 0x80 or higher, the int turns negative.
@@ -1038,7 +1036,7 @@ namespace GetDriveInfo
 
         private string getJMISmartTableData(int Address, string offset, byte[] SmartTableArray)
         {
-            int littleEndian = 0, beginPosition = 0, smartData = 0;
+            int endPosition = 0, beginPosition = 0, smartData = 0;
             string tempString = "";
             // An offset shorter than 3 characters is one byte at entry + offset. For example, "5"
             // reads byte entry + 5.
@@ -1048,9 +1046,9 @@ namespace GetDriveInfo
             {
                 // For "b-e", bytes e down to b are read as little-endian. For example, "5-8" with
                 // bytes 10 27 00 00 gives 10000. More than 4 bytes overflow the int.
-                littleEndian = Convert.ToInt32(offset.Substring(offset.IndexOf("-") + 1, offset.Length - offset.IndexOf("-") - 1));
+                endPosition = Convert.ToInt32(offset.Substring(offset.IndexOf("-") + 1, offset.Length - offset.IndexOf("-") - 1));
                 beginPosition = Convert.ToInt32(offset.Substring(0, offset.IndexOf("-")));
-                for (int k = littleEndian; k >= beginPosition; k--)
+                for (int k = endPosition; k >= beginPosition; k--)
                 {
                     smartData = (smartData << 8) + SmartTableArray[Address + k];
                 }
@@ -1133,7 +1131,7 @@ namespace GetDriveInfo
 
         private void Find_PCIeDiskBus(ref string str_controller, ref string str_SupportInterface, ref string str_CurrentInterface)
         {
-            string str_ccc = "";
+            string str_controllerPath = "";
             var Win32_DiskDrive = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_DiskDrive");
             var Win32_SCSIControllerDevice = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_SCSIControllerDevice");
             var Win32_PnPSignedDriver = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPSignedDriver");
@@ -1156,20 +1154,20 @@ namespace GetDriveInfo
                         // the last one wins.
                         if (scsiobj["Dependent"].ToString().Replace(@"\\", @"\").Contains(diskDeviceID))
                         {
-                            str_ccc = scsiobj["Antecedent"].ToString();
+                            str_controllerPath = scsiobj["Antecedent"].ToString();
                         }
                     }
 
                     //找到SCSICONTROLLER 对应的路径名称
-                    if (str_ccc != "")
+                    if (str_controllerPath != "")
                     {
                         foreach (ManagementObject pnpobj in Win32_PnPSignedDriver.Get())
                         {
 
-                            if (str_ccc.Replace(@"\\", @"\").Contains(pnpobj["DeviceID"].ToString()))
+                            if (str_controllerPath.Replace(@"\\", @"\").Contains(pnpobj["DeviceID"].ToString()))
                             {
                                 string str_Location = "";
-                                string str_DeviceController = getPCIeDiskController(str_ccc);
+                                string str_DeviceController = getPCIeDiskController(str_controllerPath);
 
                                 // Only a controller name starting with SM stops the search.
                                 // Otherwise the remaining drives and drivers are scanned.
