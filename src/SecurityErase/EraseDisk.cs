@@ -44,8 +44,6 @@ namespace SecurityErase
             int phy_dsk_num = -1;
             String disk_name;
             
-            String full_phy = phyDisk;
-
             disk_name = model;
 
             // Only the last character of the device path is parsed, so the disk number is read as
@@ -63,9 +61,9 @@ namespace SecurityErase
 
             char ch = ' ';
 
-            String strRound1;
+            String confirmMessage;
 
-            strRound1 = Resources.msg_the_selected_drive + "\n" + Resources.msg_drive_volume + " " + disk_name + " : ";
+            confirmMessage = Resources.msg_the_selected_drive + "\n" + Resources.msg_drive_volume + " " + disk_name + " : ";
             int cnt = 0;
 
             // Drive letters C through Z are scanned. A and B are skipped, and every letter whose
@@ -74,12 +72,12 @@ namespace SecurityErase
             {
                 if (common.Get_Phy_num(ch) == phy_dsk_num)
                 {
-                    strRound1 += ch + ":";
+                    confirmMessage += ch + ":";
                     cnt++;
                 }
             }
 
-            var msgResult = ModernDialog.ShowMessage(strRound1 + "\n" + Resources.msg_notice_erase_this_drive, "Confirmation", MessageBoxButton.YesNo);
+            var msgResult = ModernDialog.ShowMessage(confirmMessage + "\n" + Resources.msg_notice_erase_this_drive, "Confirmation", MessageBoxButton.YesNo);
             return msgResult == MessageBoxResult.Yes;
         }
 
@@ -90,7 +88,6 @@ namespace SecurityErase
         /// </summary>
         public int Vendor_SE(Byte feature, String phyDisk, String CTL)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -106,9 +103,9 @@ namespace SecurityErase
             }
             tf.Cylinder_Low_Register = 0x4F;
             tf.Cylinder_High_Register = 0xC2;
-            tf.Command = (byte)0xB0;
+            tf.Command = 0xB0;
 
-            IntPtr hDevice = common.Create_Handle(full_Phy);
+            IntPtr hDevice = common.Create_Handle(phyDisk);
 
             if (hDevice == IntPtr.Zero)
             {
@@ -125,7 +122,7 @@ namespace SecurityErase
             }
 
             // Bit 0 of the status byte is the ATA ERR bit, meaning the drive aborted the command.
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 ModernDialog.ShowMessage("Erase cmd aborted!!", Resources.error, MessageBoxButton.OK);
                 ATA.ATAClass.CloseHandle(hDevice);
@@ -136,19 +133,18 @@ namespace SecurityErase
             return 0;
         }
 
-        public void Std_SE(String phyDisk, String modeName, int protocol)
+        public void Std_SE(String phyDisk, String modelName, int protocol)
         {
             int state;
             int status;
             byte[] buffer = new byte[512];
             String volume = " ";
             int checkMount = 0;
-            int nRound = 0, nFirstRound = -1;
+            int nRound = 0, phy_dsk_num = -1;
 
-            String full_Phy = phyDisk;
             String num = phyDisk.Substring(phyDisk.Length - 1, 1);
-            nFirstRound = Convert.ToInt16(num);
-            String disk_name = modeName;
+            phy_dsk_num = Convert.ToInt16(num);
+            String disk_name = modelName;
 
             // The drive is re-identified until it is no longer frozen. From the second round on,
             // the user is asked again, so they can unplug or replug the drive between attempts.
@@ -159,7 +155,7 @@ namespace SecurityErase
                 // Ready_Do_SE already ran for this disk.
                 if (nRound > 0)
                 {
-                    if (!Check_System(nFirstRound))
+                    if (!Check_System(phy_dsk_num))
                     {
                         volume = disk_name + Resources.msg_is_the_boot_drive_and_cannot_use_this_function;
                         ModernDialog.ShowMessage(volume, Resources.error, MessageBoxButton.OK);
@@ -170,7 +166,7 @@ namespace SecurityErase
                     checkMount = 0;
                     for (char ch = 'C'; ch <= 'Z'; ch++)
                     {
-                        if (common.Get_Phy_num(ch) == nFirstRound)
+                        if (common.Get_Phy_num(ch) == phy_dsk_num)
                         {
                             volume += ch + ":";
                             checkMount++;
@@ -192,7 +188,7 @@ namespace SecurityErase
                     }
                 }
 
-                IntPtr hDevice = common.Create_Handle(full_Phy);
+                IntPtr hDevice = common.Create_Handle(phyDisk);
                 MemSet(buffer, 0, 512);
                 ata.idenfityDevice(hDevice, ref buffer);
                 bool vendorIdentify = false;
@@ -302,7 +298,7 @@ namespace SecurityErase
                 buffer[2 + i] = password[i];
             }
 
-            tf.Command = (byte)0xF6;
+            tf.Command = 0xF6;
 
             status = ata.ATACommand(handle, ref tf, ref rTf, 512, ref buffer,
                                     false, false, false, false);
@@ -312,7 +308,7 @@ namespace SecurityErase
                 ModernDialog.ShowMessage("Disable cmd Failed!!", Resources.error, MessageBoxButton.OK);
             }
 
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 ModernDialog.ShowMessage("Disable cmd aborted!!", Resources.error, MessageBoxButton.OK);
                 return false;
@@ -327,7 +323,6 @@ namespace SecurityErase
         /// </summary>
         public bool ATA_Disable_PW(String phyDisk)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -338,15 +333,15 @@ namespace SecurityErase
             MemSet(password, 0x00, 32);
             MemSet(buffer, 0xFF, 512);
             buffer[0] = 0;
-            buffer[1] = (byte)0x01;
+            buffer[1] = 0x01;
             for (int i = 0; i < 32; i++)
             {
                 buffer[2 + i] = password[i];
             }
 
-            tf.Command = (byte)0xF6;
+            tf.Command = 0xF6;
 
-            IntPtr hDevice = ATA.ATAClass.CreateFile(full_Phy,
+            IntPtr hDevice = ATA.ATAClass.CreateFile(phyDisk,
                           ATA.ATAClass.EFileAccess.GenericAll,
                           ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write,
                           IntPtr.Zero,
@@ -367,7 +362,7 @@ namespace SecurityErase
                 ModernDialog.ShowMessage("Disable cmd Failed!!", Resources.error, MessageBoxButton.OK);
             }
 
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 ModernDialog.ShowMessage("Disable cmd aborted!!", Resources.error, MessageBoxButton.OK);
                 ATA.ATAClass.CloseHandle(hDevice);
@@ -384,7 +379,6 @@ namespace SecurityErase
         /// </summary>
         public bool ATA_Unlock(String phyDisk)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -401,9 +395,9 @@ namespace SecurityErase
                 buffer[2 + i] = password[i];
             }
 
-            tf.Command = (byte)0xF2;
+            tf.Command = 0xF2;
 
-            IntPtr hDevice = ATA.ATAClass.CreateFile(full_Phy,
+            IntPtr hDevice = ATA.ATAClass.CreateFile(phyDisk,
                           ATA.ATAClass.EFileAccess.GenericAll,
                           ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write,
                           IntPtr.Zero,
@@ -424,7 +418,7 @@ namespace SecurityErase
                 ModernDialog.ShowMessage("Unlock cmd Failed!!", Resources.error, MessageBoxButton.OK);
             }
 
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 ModernDialog.ShowMessage("Unlock cmd aborted!!", Resources.error, MessageBoxButton.OK);
                 ATA.ATAClass.CloseHandle(hDevice);
@@ -441,7 +435,6 @@ namespace SecurityErase
         /// </summary>
         public bool ATA_Lock(String phyDisk)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -462,10 +455,10 @@ namespace SecurityErase
 
             // 0xA0 is the legacy device register value with the obsolete bits set and device 0
             // selected.
-            tf.Devic_Register = (byte)0xA0;
-            tf.Command = (byte)0xF1;
+            tf.Devic_Register = 0xA0;
+            tf.Command = 0xF1;
 
-            IntPtr hDevice = ATA.ATAClass.CreateFile(full_Phy,
+            IntPtr hDevice = ATA.ATAClass.CreateFile(phyDisk,
                           ATA.ATAClass.EFileAccess.GenericAll,
                           ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write,
                           IntPtr.Zero,
@@ -484,7 +477,7 @@ namespace SecurityErase
             ATA.ATAClass.CloseHandle(hDevice);
             System.Threading.Thread.Sleep(500);
 
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 return false;
             }
@@ -498,7 +491,6 @@ namespace SecurityErase
         /// </summary>
         public int ATA_Erase(String phyDisk, int protocol)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -506,10 +498,10 @@ namespace SecurityErase
             ATA.ATAClass.TaskFile rTf = new ATA.ATAClass.TaskFile();
             ATA.ATAClass.TaskFile tf = new ATA.ATAClass.TaskFile();
 
-            tf.Devic_Register = (byte)0xA0;
-            tf.Command = (byte)0xF3;
+            tf.Devic_Register = 0xA0;
+            tf.Command = 0xF3;
 
-            IntPtr hDevice = ATA.ATAClass.CreateFile(full_Phy,
+            IntPtr hDevice = ATA.ATAClass.CreateFile(phyDisk,
                           ATA.ATAClass.EFileAccess.GenericAll,
                           ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write,
                           IntPtr.Zero,
@@ -542,8 +534,8 @@ namespace SecurityErase
 
             MemSet(password, 0x00, 32);
             MemSet(buffer, 0x00, 512);
-            tf2.Devic_Register = (byte)0xA0;
-            tf2.Command = (byte)0xF4;
+            tf2.Devic_Register = 0xA0;
+            tf2.Command = 0xF4;
 
             // SECURITY ERASE UNIT (0xF4) takes a 512-byte block of zeros. Its password field must
             // match the one ATA_Lock set.
@@ -555,7 +547,7 @@ namespace SecurityErase
                 return -2;
             }
 
-            if (((sbyte)tf2.Command & 0x01) == 1)
+            if ((tf2.Command & 0x01) == 1)
             {
                 ATA.ATAClass.CloseHandle(hDevice);
                 return -3;
@@ -571,7 +563,6 @@ namespace SecurityErase
         /// </summary>
         public int ATA_ForceErase(String phyDisk, int protocol)
         {
-            String full_Phy = phyDisk;
             Boolean status = false;
 
             Byte[] buffer = new Byte[512];
@@ -583,9 +574,9 @@ namespace SecurityErase
             // command requires.
             tf.Cylinder_Low_Register = 0x4F;
             tf.Cylinder_High_Register = 0xC2;
-            tf.Command = (byte)0xB0;
+            tf.Command = 0xB0;
 
-            IntPtr hDevice = ATA.ATAClass.CreateFile(full_Phy,
+            IntPtr hDevice = ATA.ATAClass.CreateFile(phyDisk,
                           ATA.ATAClass.EFileAccess.GenericAll,
                           ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write,
                           IntPtr.Zero,
@@ -608,7 +599,7 @@ namespace SecurityErase
                 return -2;
             }
 
-            if (((sbyte)tf.Command & 0x01) == 1)
+            if ((tf.Command & 0x01) == 1)
             {
                 ATA.ATAClass.CloseHandle(hDevice);
                 return -3;
@@ -626,19 +617,19 @@ namespace SecurityErase
         /// </summary>
         public int Check_Do_SE(int status, String phyDisk)
         {
-            int passwordSet = 0;
+            int securityState = 0;
 
             if ((status & 0x01) > 0) //support
             {
                 if ((status & 0x08) > 0)  //froze
                 {
-                    passwordSet = 0x08;
+                    securityState = (int)Security_Status.Security_Frozen;
 
                     ModernDialog.ShowMessage(Resources.msg_disk_frozen_warning, Resources.error, MessageBoxButton.OK);
                 }
                 else if ((status & 0x10) > 0)
                 {
-                    passwordSet = 0x10; //expired
+                    securityState = (int)Security_Status.Security_Expired;
                 }
                 else if (((status & 0x02) > 0) && ((status & 0x04) == 0))  //enabled
                 {
@@ -646,7 +637,7 @@ namespace SecurityErase
                     // be disabled.
                     if (!(ATA_Disable_PW(phyDisk)))
                     {
-                        passwordSet = 0x04; //locked        
+                        securityState = (int)Security_Status.Security_Locked;
                     }
                 }
                 else if (((status & 0x02) > 0) && ((status & 0x04) > 0))  //locked
@@ -655,21 +646,21 @@ namespace SecurityErase
                     // of these two calls matters.
                     if (!(ATA_Unlock(phyDisk)))
                     {
-                        passwordSet = 0x04; //locked 
+                        securityState = (int)Security_Status.Security_Locked;
                     }
 
                     if (!(ATA_Disable_PW(phyDisk)))
                     {
-                        passwordSet = 0x04; //locked
+                        securityState = (int)Security_Status.Security_Locked;
                     }
                 }
             }
             else
             {
-                passwordSet = 0x01; //unsupported
+                securityState = (int)Security_Status.Security_Unsupported;
             }
 
-            return passwordSet;
+            return securityState;
         }
 
         public int Do_SE(String phyDisk, int protocol)
