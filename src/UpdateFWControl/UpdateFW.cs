@@ -47,22 +47,21 @@ namespace UpdateFWControl
             int nLen = 0;
             bool bFind = false;
             string str_name = "";
-            string str_decade = FWDownloadURL;
-            int nStrLen = str_decade.Length;
+            int nStrLen = FWDownloadURL.Length;
 
             try
             {
                 // Only an https address is downloaded, so the image comes from the host it names.
-                if (!str_decade.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                if (!FWDownloadURL.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
 
                 for (int i = nStrLen; !bFind && i > 0; --i)
                 {
-                    if ( str_decade.Substring(i-1, 1) == "/")
+                    if ( FWDownloadURL.Substring(i-1, 1) == "/")
                     {
-                        str_name = str_decade.Substring(i, nLen);
+                        str_name = FWDownloadURL.Substring(i, nLen);
                         break;
                     }
                     else
@@ -72,7 +71,7 @@ namespace UpdateFWControl
                 }
 
                 // Download file, or log the error
-                HttpWebRequest WebReq = (HttpWebRequest)WebRequest.Create(str_decade);
+                HttpWebRequest WebReq = (HttpWebRequest)WebRequest.Create(FWDownloadURL);
                 HttpWebResponse WebResponse = (HttpWebResponse)WebReq.GetResponse();
                  long fileSize = WebResponse.ContentLength;
                 long DownloadedBytes = 0;
@@ -109,51 +108,49 @@ namespace UpdateFWControl
         public bool update_FW(string diskSN, string diskFW, string modelName, bool isNVMeDrive, ref string FWDownloadURL)
         {
             Common.Common_Function f = new Common.Common_Function();
-            string str_read_Number = diskSN;
-            string str_ini_Number = "";
-            string str_real_Number = diskFW;
+            string str_SN = diskSN;
+            string str_WO = "";
 
-            string str_modelName = modelName;
             string str_encoder = "";
             string[] tokens = null;
             string DownLoadURL;
             int nLen = 0;
 
-            str_ini_Number = "initial";
+            str_WO = "initial";
 
-            str_read_Number = str_read_Number.Trim();
-            nLen = str_read_Number.Length;
+            str_SN = str_SN.Trim();
+            nLen = str_SN.Length;
 
-            str_encoder = nLen > 0 ? str_read_Number.Substring(0, 1) : "";
-            string str_encoder2 = nLen > 1 ? str_read_Number.Substring(1, 1) : "";
+            str_encoder = nLen > 0 ? str_SN.Substring(0, 1) : "";
+            string str_encoder2 = nLen > 1 ? str_SN.Substring(1, 1) : "";
 
             if ((nLen == 12) && (str_encoder == "0") && (str_encoder2 == "0")) //eg.008146(JM)
             {
-                str_ini_Number = str_read_Number.Substring(2, 6);
+                str_WO = str_SN.Substring(2, 6);
             }
             else if (nLen == 12) //eg.ED8379(Kinsus)
             {
-                str_ini_Number = str_read_Number.Substring(0, 6);
+                str_WO = str_SN.Substring(0, 6);
             }
             else if (nLen == 20) //eg.FA1234YW820GT0000028	
             {
-                if (str_modelName == "TS64GSSD720" || str_modelName == "TS128GSSD720" || str_modelName == "TS256GSSD720" || str_modelName == "TS512GSSD720" ||
-                             str_modelName == "TS64GSSD320" || str_modelName == "TS128GSSD320" || str_modelName == "TS256GSSD320" ||
-                             str_modelName == "TS64GMSA720" || str_modelName == "TS128GMSA720" || str_modelName == "TS256GMSA720")
+                if (modelName == "TS64GSSD720" || modelName == "TS128GSSD720" || modelName == "TS256GSSD720" || modelName == "TS512GSSD720" ||
+                             modelName == "TS64GSSD320" || modelName == "TS128GSSD320" || modelName == "TS256GSSD320" ||
+                             modelName == "TS64GMSA720" || modelName == "TS128GMSA720" || modelName == "TS256GMSA720")
                 {
-                    str_ini_Number = str_read_Number.Substring(0, 6);
+                    str_WO = str_SN.Substring(0, 6);
                 }
                 else
                 {
-                    str_ini_Number = str_read_Number.Substring(8, 6);
+                    str_WO = str_SN.Substring(8, 6);
                 }
             }
             else if (nLen == 10) //eg.4T1036020051100130
             {
-                str_ini_Number = str_read_Number.Substring(0, 6);
+                str_WO = str_SN.Substring(0, 6);
             }
 
-            string str_HTML = OpenURL(str_ini_Number);
+            string str_HTML = OpenURL(str_WO);
 
             if (str_HTML == "")
             {
@@ -173,11 +170,11 @@ namespace UpdateFWControl
 
             nIndex = f.Find_Index(tokens[3], "=");
 
-            string str_Right = "";
+            string str_serverFW = "";
 
-            str_Right = tokens[3].Remove(0, nIndex + 1);
+            str_serverFW = tokens[3].Remove(0, nIndex + 1);
 
-            if ((str_Right == str_real_Number) || (str_Right == ""))
+            if ((str_serverFW == diskFW) || (str_serverFW == ""))
             {
                 return false;
             }
@@ -188,23 +185,23 @@ namespace UpdateFWControl
 
                 //for NVMe disk version compare.
  
-                if (str_real_Number.ToUpper().Contains("SVN"))
+                if (diskFW.ToUpper().Contains("SVN"))
                 {
-                    pNewFW = Convert.ToInt32(str_Right.Substring(3, 3));
-                    pCurrFW = Convert.ToInt32(str_real_Number.Substring(3, 3));
-                    char[] char_FW = str_Right.Substring(5, 1).ToCharArray();
-                    char[] char_FW2 = str_real_Number.Substring(5, 1).ToCharArray();
-                    if (str_real_Number.Length > 6 && str_Right.Length > 6)
+                    pNewFW = Convert.ToInt32(str_serverFW.Substring(3, 3));
+                    pCurrFW = Convert.ToInt32(diskFW.Substring(3, 3));
+                    char[] char_FW = str_serverFW.Substring(5, 1).ToCharArray();
+                    char[] char_FW2 = diskFW.Substring(5, 1).ToCharArray();
+                    if (diskFW.Length > 6 && str_serverFW.Length > 6)
                     {
-                        char_FW = str_Right.Substring(6, 1).ToCharArray();
-                        char_FW2 = str_real_Number.Substring(6, 1).ToCharArray();
+                        char_FW = str_serverFW.Substring(6, 1).ToCharArray();
+                        char_FW2 = diskFW.Substring(6, 1).ToCharArray();
                     }
 
                     if (pNewFW < pCurrFW)
                     {
                         return false;
                     }
-                    if (pNewFW == pCurrFW && str_real_Number.Length > 6 && str_Right.Length > 6)
+                    if (pNewFW == pCurrFW && diskFW.Length > 6 && str_serverFW.Length > 6)
                     {
                         if (char_FW[0] < char_FW2[0] || char_FW[0] == char_FW2[0])
                         {
@@ -215,8 +212,8 @@ namespace UpdateFWControl
                 }
                 else
                 {
-                    string[] serverDiskFW = str_Right.Split('.');
-                    string[] localDiskFW = str_real_Number.Split('.');
+                    string[] serverDiskFW = str_serverFW.Split('.');
+                    string[] localDiskFW = diskFW.Split('.');
 
                     int decidingLength = 0;
                     bool hasBigger = false;
@@ -260,12 +257,12 @@ namespace UpdateFWControl
                         }
                     }
 
-                    if (str_Right.Length == str_real_Number.Length && hasBigger == false)
+                    if (str_serverFW.Length == diskFW.Length && hasBigger == false)
                     {
                         return false;
                     }
 
-                    if (hasBigger == false && str_real_Number.Length > str_Right.Length)
+                    if (hasBigger == false && diskFW.Length > str_serverFW.Length)
                     {
                         return false;
                     }
