@@ -99,26 +99,26 @@ namespace SSDScopeApp
                 
                 try
                 {
-                    string send_commend = "";
+                    string send_command = "";
                     
                     switch (function)
                     {
                         case 1:
                             // Any number not listed sends the placeholder command, so the server
                             // sees an unknown request.
-                            send_commend = "SSD_Scope_Cmd -smart ALL"; ;
+                            send_command = "SSD_Scope_Cmd -smart ALL";
                             break;
                         case 2:
-                            send_commend = "GetDisk";
+                            send_command = "GetDisk";
                             break;
                         case 3:
-                            send_commend = "SSD_Scope_Cmd -QUICKSCAN";
+                            send_command = "SSD_Scope_Cmd -QUICKSCAN";
                             break;
                         case 4:
-                            send_commend = "SSD_Scope_Cmd -Database";
+                            send_command = "SSD_Scope_Cmd -Database";
                             break;
                         default:
-                            send_commend = "XXXX";
+                            send_command = "XXXX";
                             break;
                     }
                     
@@ -144,7 +144,7 @@ namespace SSDScopeApp
                     {
                         // Send test data to the remote device. 
                         
-                        Send(client, send_commend);
+                        Send(client, send_command);
 
                         // Receive the response from the remote device.  
                         receiveDone.Reset();
@@ -358,8 +358,8 @@ namespace SSDScopeApp
                 else
                 {
                     // Text replies are decoded as UTF-8, while requests go out as ASCII.
-                    string recCommend = Encoding.UTF8.GetString(state.Buffer, 0, bytesRead);
-                    Console.WriteLine(recCommend);
+                    string recCommand = Encoding.UTF8.GetString(state.Buffer, 0, bytesRead);
+                    Console.WriteLine(recCommand);
                 }
                 // Keep get data
                 try

@@ -58,11 +58,11 @@ namespace CrystalDiskMark
             testFilePath = "";
             // Every drive letter from C to Z is scanned. partition_name is not reset between
             // letters, so testFilePath ends up as the last matching letter with enough free space.
-            for (char Driver = 'C'; Driver <= 'Z'; Driver++)
+            for (char driveLetter = 'C'; driveLetter <= 'Z'; driveLetter++)
             {
-                if (common.Get_Phy_num(Driver) == PhyNumber)
+                if (common.Get_Phy_num(driveLetter) == PhyNumber)
                 {
-                    partition_name = Driver + ":\\";
+                    partition_name = driveLetter + ":\\";
                     ulong FreeBytesAvailable;
                     ulong TotalNumberOfBytes;
                     ulong TotalNumberOfFreeBytes;

@@ -245,7 +245,7 @@ namespace PCIE_Information
                 Marshal.Copy(locHGlobal, bytes, 0, (int)returnedSize);
                 int e = Marshal.GetLastWin32Error();
 
-                if (e == 13)//Parameters were incorrect?
+                if (e == ERROR_INVALID_DATA)//Parameters were incorrect?
                 {
                     return null;
                 }
@@ -287,7 +287,7 @@ namespace PCIE_Information
                 Marshal.Copy(locHGlobal, bytes, 0, (int)returnedSize);
                 int e = Marshal.GetLastWin32Error();
 
-                if (e == 1168)//no found device property
+                if (e == ERROR_ELEMENT_NOT_FOUND)//no found device property
                 {
                     return null;
                 }
@@ -296,7 +296,7 @@ namespace PCIE_Information
                     CheckError("SetupDiGetDeviceProperty", e);
                 }
 
-                return Convert.ToInt32(bytes[0]).ToString();
+                return bytes[0].ToString();
             }
             catch(Exception e)
             {

@@ -45,7 +45,7 @@ namespace ParseXml
                 }
 
                 int i = 0;
-                Array.Resize(ref smart_list, 100); ;
+                Array.Resize(ref smart_list, 100);
                 reader.ReadToFollowing("SmartTable");
                 reader.MoveToFirstAttribute();
                 try
@@ -350,9 +350,9 @@ namespace ParseXml
                 des.IV = Encoding.ASCII.GetBytes(sKey);
                 FileStream fs = new FileStream(xmlPath, FileMode.Open, FileAccess.Read);
                 ICryptoTransform icDe = des.CreateDecryptor();
-                CryptoStream cs3 = new CryptoStream(fs, icDe, CryptoStreamMode.Read);
-                StreamReader sr3 = new StreamReader(cs3);
-                XmlData = sr3.ReadToEnd();
+                CryptoStream cs = new CryptoStream(fs, icDe, CryptoStreamMode.Read);
+                StreamReader sr = new StreamReader(cs);
+                XmlData = sr.ReadToEnd();
                 XmlData = XmlData.Replace("\r", "").Replace("\n", "");
                 fs.Close();
             }

@@ -31,14 +31,13 @@ namespace ParseXml
                 String curToolVer = "";
                 String serverXmlVer = "";
                 Assembly appAssembly = Assembly.GetExecutingAssembly();
-                FileVersionInfo FileInfo = FileVersionInfo.GetVersionInfo(appAssembly.Location);
-                string localToolVer = FileInfo.ProductVersion;
+                FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(appAssembly.Location);
+                string localToolVer = fileVersionInfo.ProductVersion;
 
 
                 while (textReader.Read() && serverXmlVer == "")
                 {
-                    XmlNodeType nType = textReader.NodeType;
-                    switch (nType)
+                    switch (textReader.NodeType)
                     {
                         // Text node
                         case XmlNodeType.Text:
@@ -133,24 +132,24 @@ namespace ParseXml
             {
                 String[] serverAppVs = serverAppVersion.Split('.');
                 String[] localAppVs = localAppVersion.Split('.');
-                int serverVSmall = Convert.ToInt16(serverAppVs[0]);
-                int localVSmall = Convert.ToInt16(localAppVs[0]);
-                if (serverVSmall > localVSmall)
+                int serverVMajor = Convert.ToInt16(serverAppVs[0]);
+                int localVMajor = Convert.ToInt16(localAppVs[0]);
+                if (serverVMajor > localVMajor)
                 {
                     return 1;
                 }
-                else if (serverVSmall < localVSmall)
+                else if (serverVMajor < localVMajor)
                 {
                     return -1;
                 }
 
-                int serverVBig = Convert.ToInt16(serverAppVs[1]);
-                int localVBig = Convert.ToInt16(localAppVs[1]);
-                if (serverVBig > localVBig)
+                int serverVMinor = Convert.ToInt16(serverAppVs[1]);
+                int localVMinor = Convert.ToInt16(localAppVs[1]);
+                if (serverVMinor > localVMinor)
                 {
                     return 1;
                 }
-                else if (serverVBig < localVBig)
+                else if (serverVMinor < localVMinor)
                 {
                     return -1;
                 }

@@ -56,7 +56,7 @@ namespace ScanDiskFunction
             tf.Cylinder_High_Register = (byte)((LBA >> 16) & 0xff);
             tf.Devic_Register = (byte)(0x40 | ((LBA >> 24) & 0x0F));
             //CMD 0xC8 = Read DMA;0xCA = Write DMA;0xEC = Device Identify
-            tf.Command = (byte)(0xC8);
+            tf.Command = 0xC8;
             tf.Reserved = 0;
             // This returns -1 if the IOCTL fails. Otherwise tf is inspected for the status bits
             // after the call.
@@ -112,7 +112,7 @@ namespace ScanDiskFunction
             cmd[11] = 0x00;
             cmd[12] = (byte)((LBA >> 16) & 0xff);           
             cmd[13] = (byte)(0x40 | ((LBA >> 24) & 0x0F));
-            cmd[14] = (byte)0xC8;            
+            cmd[14] = 0xC8;            
             cmd[15] = 0x00;
 
             bool IOCTL_Pass = ata.SCSICommand(handle, 16, cmd, 65536,ref DataBuffer, ATAClass.SCSI_IOCTL_DATA_IN);

@@ -16,10 +16,10 @@ namespace TRIMFunction
         /// </summary>
         public bool CmdDetectTrim()
         {
-            string ExcuteCommand="cmd.exe";
+            string ExecuteCommand="cmd.exe";
             string CommandDetectTrim="/c fsutil behavior query DisableDeleteNotify";
 
-            string ansString = common.Call_External_Execution(ExcuteCommand, CommandDetectTrim, "", "");
+            string ansString = common.Call_External_Execution(ExecuteCommand, CommandDetectTrim, "", "");
 
             int index = common.Find_Index(ansString, "=");
             // Takes the single character two places past the first "=", skipping the space after
@@ -42,10 +42,10 @@ namespace TRIMFunction
         /// </summary>
         public void TrimSwitch(int flag)
         {
-            string ExcuteCommand = "cmd.exe";
+            string ExecuteCommand = "cmd.exe";
             string CommandTrimSwitch = "/c fsutil behavior set DisableDeleteNotify " + flag.ToString( );
 
-            common.Call_External_Execution(ExcuteCommand, CommandTrimSwitch, "", "");
+            common.Call_External_Execution(ExecuteCommand, CommandTrimSwitch, "", "");
             return;
         }
     }
