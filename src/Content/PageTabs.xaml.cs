@@ -12,16 +12,16 @@ using System.Reflection;
 namespace SSDScopeApp.Content
 {
     /// <summary>
-    /// Interaction logic for LoremIpsumList.xaml
+    /// Interaction logic for PageTabs.xaml
     /// </summary>
-    public partial class LoremIpsumList : UserControl
+    public partial class PageTabs : UserControl
     {
         /// <summary>
         /// Builds the tab set per edition. The first SelectedSourceChanged is consumed by the
         /// firstTimeToShow path, so the start-page highlight is drawn one second after the first
         /// selection.
         /// </summary>
-        public LoremIpsumList()
+        public PageTabs()
         {
             // Must be set before InitializeComponent, because loading the ModernTab can already
             // raise SelectedSourceChanged.
@@ -88,7 +88,7 @@ namespace SSDScopeApp.Content
         /// 0xFFFF is the broadcast handle, so PostMessage reaches every top-level window, including
         /// the clone helper's.
         /// </summary>
-        private const int HWND_BRODCAST = 0xFFFF;
+        private const int HWND_BROADCAST = 0xFFFF;
         [DllImport("User32.dll")]
         private static extern int SendMessage(
          IntPtr hWnd,
@@ -262,7 +262,7 @@ namespace SSDScopeApp.Content
         /// </summary>
         private void lockClonePageBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PostMessage((IntPtr)HWND_BRODCAST, mMessage_Clone, 1, IntPtr.Zero);
+            PostMessage((IntPtr)HWND_BROADCAST, mMessage_Clone, 1, IntPtr.Zero);
             this.ModernTabControl.IsEnabled = true;
         }
 
@@ -279,7 +279,7 @@ namespace SSDScopeApp.Content
 
         private void lockPageBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PostMessage((IntPtr)HWND_BRODCAST, mMessage_Clone, 0, IntPtr.Zero);
+            PostMessage((IntPtr)HWND_BROADCAST, mMessage_Clone, 0, IntPtr.Zero);
 
             TabEnable_LayoutUpdated();
         }
