@@ -218,7 +218,7 @@ namespace SSDScopeApp
                 val = value;
                 // The percentage comes from the truncated and clamped value, so the label text and
                 // the bar position always agree.
-                lblValue.Text = (val * 100).ToString() + "%"; ;
+                lblValue.Text = (val * 100).ToString() + "%";
                 usedSpaceBar.Value =  val;
             }
         }

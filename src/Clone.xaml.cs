@@ -28,7 +28,7 @@ namespace SSDScopeApp
         
         public Clone()
         {
-            System.Windows.RoutedEventHandler loadedHandler = null;
+            System.Windows.RoutedEventHandler unloadedHandler = null;
 
             InitializeComponent();
             // Picks the clone executable that matches the OS bitness.
@@ -42,13 +42,13 @@ namespace SSDScopeApp
             }
             
 
-            if (loadedHandler == null)
-                loadedHandler = delegate
+            if (unloadedHandler == null)
+                unloadedHandler = delegate
                 {
                     appControl.Dispose();
                 };
             // Disposes the hosted clone tool whenever this page is unloaded.
-            Unloaded += loadedHandler;
+            Unloaded += unloadedHandler;
 
         }
 

@@ -236,13 +236,12 @@ namespace SSDScopeApp
                 // The icon starts as "good" and each branch below then picks the final icon.
                 Uri IconPath = new Uri(@"/Images/SSDSCOPE-ICON-good.png", UriKind.Relative);
                 //for SM2232AD
-				string _healthtest = global_var.Health;
                 if (value == true)
                 {
                     IconPath = new Uri(@"/Images/SSDSCOPE-ICON-warning.png", UriKind.Relative);
                     
                 }
-                else if (CountHealthPercentage(_healthtest) > 70 || global_var.str_controller == "SM2232AD")
+                else if (CountHealthPercentage(global_var.Health) > 70 || global_var.str_controller == "SM2232AD")
                 {
 					
                     IconPath = new Uri(@"/Images/SSDSCOPE-ICON-good.png", UriKind.Relative);

@@ -58,17 +58,17 @@ namespace SSDScopeApp
             string selectPhyDisk = global_var.phy_disk.Substring(global_var.phy_disk.Length - 1, 1);
             int phyDiskNum = Convert.ToInt16(selectPhyDisk);
             // A false result means the chosen disk holds the system.
-            bool checkseletDisk = DoErase.Check_System(phyDiskNum);
+            bool checkSelectDisk = DoErase.Check_System(phyDiskNum);
 
-            if (!checkseletDisk)
+            if (!checkSelectDisk)
             {
                 ModernDialog.ShowMessage("The select disk is system disk. can not do this function.", SSDScopeApp.Resources.Resources.warning, MessageBoxButton.OK);
                 return;
             }
 
             MessageBoxResult Key = ModernDialog.ShowMessage("The partition and data on this disk will be destroied, are you sure to do ?", SSDScopeApp.Resources.Resources.warning, MessageBoxButton.OKCancel);
-            string KeyStrnig = Key.ToString();
-            if (KeyStrnig == "OK")
+            string KeyString = Key.ToString();
+            if (KeyString == "OK")
             {
                 // The lock message is set before the tabs refresh, and RunWorkerCompleted clears
                 // it again.
@@ -90,13 +90,13 @@ namespace SSDScopeApp
         private void RebootBtn_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult Key = ModernDialog.ShowMessage("Reboot ur computer", SSDScopeApp.Resources.Resources.warning, MessageBoxButton.OKCancel);
-            string KeyStrnig = Key.ToString();
-            if (KeyStrnig == "OK")
+            string KeyString = Key.ToString();
+            if (KeyString == "OK")
             {
-                string MyCommadPath = "cmd.exe";
+                string MyCommandPath = "cmd.exe";
                 // Forces open programs closed and restarts with no delay.
-                string MyCommadArg = "/c shutdown -f -r -t 0";
-                common.Call_External_Execution(MyCommadPath, MyCommadArg, "", "");
+                string MyCommandArg = "/c shutdown -f -r -t 0";
+                common.Call_External_Execution(MyCommandPath, MyCommandArg, "", "");
             }
         }
 
@@ -211,11 +211,11 @@ namespace SSDScopeApp
             String DestinationFile = "";
             int BurnNumber;
 
-            System.IO.DriveInfo e = new System.IO.DriveInfo(logical_disk);
+            System.IO.DriveInfo drive = new System.IO.DriveInfo(logical_disk);
             // One file fewer than fits in the share of free space. For example, 40,000,000,000
             // bytes free at 3% with 100 MB files gives 1.2e9 / 104,857,600 = 11, minus 1 = 10
             // files. A count of zero or less writes nothing.
-            BurnNumber = (int)(e.AvailableFreeSpace * burnin_ratio / Pattern_buffer.Length) - 1;
+            BurnNumber = (int)(drive.AvailableFreeSpace * burnin_ratio / Pattern_buffer.Length) - 1;
             DestinationFile = logical_disk + @"\" + "TSBurnINPattern_";
             for (int i = 0; i < BurnNumber; i++)
             {
@@ -224,22 +224,22 @@ namespace SSDScopeApp
             return true;
         }
 
-        private void Copy_Pattern_FileSystem(String DestinationFile, byte[] Patter_Buffer)
+        private void Copy_Pattern_FileSystem(String DestinationFile, byte[] Pattern_buffer)
         {
             // An existing file with the same name is left untouched and not rewritten.
             if (File.Exists(DestinationFile) == false)
             {
                 try
                 {
-                    FileStream MyStream = new FileStream(DestinationFile.ToString(), FileMode.Create);
-                    MyStream.Write(Patter_Buffer, 0, Patter_Buffer.Length);
+                    FileStream MyStream = new FileStream(DestinationFile, FileMode.Create);
+                    MyStream.Write(Pattern_buffer, 0, Pattern_buffer.Length);
                     MyStream.Close();
                 }
                 catch (Exception msg)
                 {
                     // A failed file is only written to the console; the remaining files are still
                     // attempted.
-                    String display = DateTime.Now + " - Copy Fail - " + DestinationFile.ToString() + " - " + msg + "\r\n";
+                    String display = DateTime.Now + " - Copy Fail - " + DestinationFile + " - " + msg + "\r\n";
                     Console.WriteLine(display);
                 }
             }

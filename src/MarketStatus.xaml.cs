@@ -66,16 +66,16 @@ namespace SSDScopeApp
                 totalBadBlock = getSmartInfo(smart_feature, smart_content, "Reallocated Sectors Count");
             }
         }
-        private string getSmartInfo(string[] smart_feature, string[] smart_content, string EraseInfo)
+        private string getSmartInfo(string[] smart_feature, string[] smart_content, string featureName)
         {
             string str_value = "";
-            // The first feature containing EraseInfo wins; an empty string is returned if none
+            // The first feature containing featureName wins; an empty string is returned if none
             // matches.
-            for (int kk = 0; kk < smart_feature.Length; kk++)
+            for (int i = 0; i < smart_feature.Length; i++)
             {
-                if (smart_feature[kk].Contains(EraseInfo))
+                if (smart_feature[i].Contains(featureName))
                 {
-                    str_value = smart_content[kk];
+                    str_value = smart_content[i];
                     break;
                 }
             }

@@ -47,13 +47,13 @@ namespace SSDScopeApp
             }
         }
 
-        void updateDriveEnduranceThreshold(string m_model)
+        void updateDriveEnduranceThreshold(string model)
         {
             try
             {
-                int warnning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "DriveEndurance_Warnning", global_var.InifilePath));
-                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "DriveEndurance_Critical", global_var.InifilePath));
-                TB_Endurance_Warnning.Text = warnning.ToString();
+                int warning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "DriveEndurance_Warnning", global_var.InifilePath));
+                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "DriveEndurance_Critical", global_var.InifilePath));
+                TB_Endurance_Warnning.Text = warning.ToString();
                 TB_Endurance_Critical.Text = critical.ToString();
             }
             catch
@@ -63,14 +63,14 @@ namespace SSDScopeApp
             }
         }
 
-        void updateValidSpareBlocksThreshold(string m_model)
+        void updateValidSpareBlocksThreshold(string model)
         {
             // Get Valid spare block critical / warnning value from PreData.ini
             try
             {
-                int warnning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "ValidSpareBlocks_Warnning", global_var.InifilePath));
-                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "ValidSpareBlocks_Critical", global_var.InifilePath));
-                TB_SpareBlocks_Warnning.Text = warnning.ToString();
+                int warning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "ValidSpareBlocks_Warnning", global_var.InifilePath));
+                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "ValidSpareBlocks_Critical", global_var.InifilePath));
+                TB_SpareBlocks_Warnning.Text = warning.ToString();
                 TB_SpareBlocks_Critical.Text = critical.ToString();
             }
             catch
@@ -80,13 +80,13 @@ namespace SSDScopeApp
             }
         }
 
-        void updateBadBlocksThreshold(string m_model)
+        void updateBadBlocksThreshold(string model)
         {
             try
             {
-                int warnning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "BadBlocksIncrease_Warnning", global_var.InifilePath));
-                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(m_model, "BadBlocksIncrease_Critical", global_var.InifilePath));
-                TB_BadBlocks_Warnning.Text = warnning.ToString();
+                int warning = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "BadBlocksIncrease_Warnning", global_var.InifilePath));
+                int critical = Convert.ToInt32(IniFileHelper.ReadKeyFromIniFile(model, "BadBlocksIncrease_Critical", global_var.InifilePath));
+                TB_BadBlocks_Warnning.Text = warning.ToString();
                 TB_BadBlocks_Critical.Text = critical.ToString();
             }
             catch
@@ -119,8 +119,8 @@ namespace SSDScopeApp
             {
                 int driveEnduranceWarn = Convert.ToInt32(TB_Endurance_Warnning.Text);
                 int driveEnduranceCritical = Convert.ToInt32(TB_Endurance_Critical.Text);
-                int sparBlocksWarn = Convert.ToInt32(TB_SpareBlocks_Warnning.Text);
-                int sparBlocksCritical = Convert.ToInt32(TB_SpareBlocks_Critical.Text);
+                int spareBlocksWarn = Convert.ToInt32(TB_SpareBlocks_Warnning.Text);
+                int spareBlocksCritical = Convert.ToInt32(TB_SpareBlocks_Critical.Text);
                 int badBlocksWarn = Convert.ToInt32(TB_BadBlocks_Warnning.Text);
                 int badBlocksCritical = Convert.ToInt32(TB_BadBlocks_Critical.Text);
 
@@ -134,7 +134,7 @@ namespace SSDScopeApp
                 }
                 // Spare blocks are inverted: warning must be > critical >= 0, because fewer
                 // remaining spares is worse.
-                if (sparBlocksWarn <= sparBlocksCritical || sparBlocksCritical < 0)
+                if (spareBlocksWarn <= spareBlocksCritical || spareBlocksCritical < 0)
                 {
                     MessageBox.Show("ValidSpareBlocks input range is not correct!\r\nCorrect input: 0 < Critical < Warnning");
                     bKeepWindow = true;

@@ -146,7 +146,7 @@ namespace SSDScopeApp.Pages
 
             global_var.statusPageLoadingFlag = true;
             global_var.lockMSG = "Scanning Device";
-            CrystalInfoParser drvInfo = new CrystalInfoParser();
+            CrystalInfoParser crystalInfoParser = new CrystalInfoParser();
 
             int index = 0;
 
@@ -157,7 +157,7 @@ namespace SSDScopeApp.Pages
 
             common.writeProcessLog("GetSSDList() - Get disk list start\n");
 
-            global_var.CrystalInfo = drvInfo.GetDiskInfos();
+            global_var.CrystalInfo = crystalInfoParser.GetDiskInfos();
 
             foreach (KeyValuePair<string, CrystalDiskInfo> kvp in global_var.CrystalInfo)
             {
@@ -894,7 +894,7 @@ namespace SSDScopeApp.Pages
             return driveLetter;
         }
 
-        private string GetDrivTemperature(string[] feature, string[] content)
+        private string GetDriveTemperature(string[] feature, string[] content)
         {
             String Temperature = "";
 
@@ -1196,14 +1196,14 @@ namespace SSDScopeApp.Pages
                 }
                 else 
                 {
-                    String[] multstr = new String[] { "\r\n " };
-                    String[] taskIDs = output.Split(multstr, StringSplitOptions.RemoveEmptyEntries);
+                    String[] separator = new String[] { "\r\n " };
+                    String[] taskIDs = output.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string t_id in taskIDs)
                     {
 
                         string task_id = t_id.Substring(t_id.LastIndexOf(" ") + 1, t_id.Length - (t_id.LastIndexOf(" ") + 1));
                         Console.WriteLine(t_id);
-                        if (isScopeUsingProt(task_id))
+                        if (isScopeUsingPort(task_id))
                         {
                             result = false;
                             break;
@@ -1224,7 +1224,7 @@ namespace SSDScopeApp.Pages
         }
 
         //return true if ssdscope program is using port
-        private bool isScopeUsingProt(string task_id)
+        private bool isScopeUsingPort(string task_id)
         {
             if (string.IsNullOrEmpty(task_id))
             {

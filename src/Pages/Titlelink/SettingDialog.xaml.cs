@@ -32,24 +32,24 @@ namespace SSDScopeApp.Pages.Titlelink
         private void ModernDialog_Closed(object sender, EventArgs e)
         {
             global_var.settingIsShow = false;
-            string serverOnStartuo = ini.IniReadValue("Server", "ServerOnStartup", filePath);
+            string serverOnStartup = ini.IniReadValue("Server", "ServerOnStartup", filePath);
             string serverIP = ini.IniReadValue("Server", "ServerIP", filePath);
             string serverPort = ini.IniReadValue("Server", "ServerPort", filePath);
             // The server is enabled only when ServerOnStartup is "1", the address contains a dot
             // and a port is present. Anything else clears the stored values.
-            if (serverOnStartuo != null && serverOnStartuo == "1" && serverIP != null && serverIP.Contains(".") && serverPort != null && serverOnStartuo != "")
+            if (serverOnStartup != null && serverOnStartup == "1" && serverIP != null && serverIP.Contains(".") && serverPort != null && serverOnStartup != "")
             {
                 try
                 {
                     // This conversion is used only as a check: a non-numeric or out-of-range port
                     // throws, and the catch clears the settings.
                     Convert.ToInt32(serverPort.ToString());
-                    object es_ip = common.getRegistryValue("ServerIP");
+                    object ip = common.getRegistryValue("ServerIP");
                     object port = common.getRegistryValue("ServerPort");
                     // The registry is written when a stored value is missing or differs. If both
                     // stored values are unchanged, nothing is written and serverIsOn keeps its
                     // previous value.
-                    if (es_ip == null || es_ip.ToString() != serverIP || port == null || port.ToString() != serverPort)
+                    if (ip == null || ip.ToString() != serverIP || port == null || port.ToString() != serverPort)
                     {
                         common.setRegistryValue("ServerOnStartup", "1");
                         common.setRegistryValue("ServerIP", serverIP);
