@@ -97,9 +97,9 @@ namespace SSDScopeApp
 
 
             // Step2. 連線查詢韌體檔案完整檔名
-            string UDtoFW = OpenURL(woName, diskFW);
+            string fwInfoJson = OpenURL(woName, diskFW);
 
-            if (string.IsNullOrEmpty(UDtoFW))
+            if (string.IsNullOrEmpty(fwInfoJson))
             {
                 return false;
             }
@@ -108,7 +108,7 @@ namespace SSDScopeApp
 
             try
             {
-                fwInfo_pack = JsonConvert.DeserializeObject<WebFWInfo_Packet>(UDtoFW);
+                fwInfo_pack = JsonConvert.DeserializeObject<WebFWInfo_Packet>(fwInfoJson);
             }
             catch (Exception e)
             {

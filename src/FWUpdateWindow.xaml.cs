@@ -96,8 +96,8 @@ namespace SSDScopeApp
 
                 if (NetworkInterface.GetIsNetworkAvailable())
                 {
-                    string str_source2 = GetFWDownloadURL(downloadFileName);
-                    if (str_source2 == "")
+                    string urlJson = GetFWDownloadURL(downloadFileName);
+                    if (urlJson == "")
                     {
                         MessageWindow notiWin = new MessageWindow(SSDScopeApp.Resources.Resources.notify, SSDScopeApp.Resources.Resources.msg_network_not_available, "", "OK");
                         notiWin.ShowDialog();
@@ -109,7 +109,7 @@ namespace SSDScopeApp
 
                     try
                     {
-                        urlInfo_pack = JsonConvert.DeserializeObject<WebFWInfo_URLPacket>(str_source2);
+                        urlInfo_pack = JsonConvert.DeserializeObject<WebFWInfo_URLPacket>(urlJson);
                     }
                     catch (Exception ex)
                     {

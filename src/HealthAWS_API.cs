@@ -91,8 +91,8 @@ namespace SSDScopeApp
                 JToken attributeValue;
                 if (json.TryGetValue("data", out attributeValue))
                 {
-                    var healtlist = JsonConvert.DeserializeObject<HealthInfo[]>(attributeValue.ToString());
-                    return healtlist;
+                    var healthList = JsonConvert.DeserializeObject<HealthInfo[]>(attributeValue.ToString());
+                    return healthList;
                 }     
             }
 

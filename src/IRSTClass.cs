@@ -73,7 +73,7 @@ namespace SSDScopeApp
 
                 if (GetScsiAddress(index, ref scsiPort, ref scsiTargetId))
                 {
-                    string identfier = string.Empty;
+                    string identifier = string.Empty;
                     // getNVMEIdSmart reads the information from NVMe
                     bool ret = getNVMEIdSmart(scsiPort, scsiTargetId, pId, pSmart, ref disksize);
                     if( ret )
@@ -86,12 +86,12 @@ namespace SSDScopeApp
                         // space padding is kept.
                         for( int i= 24; i<= 63; i++ )
                         {
-                            identfier = identfier + ascii.GetString(id_buf, i, 1);
-                            identfier = identfier.Replace("\0", "");
+                            identifier = identifier + ascii.GetString(id_buf, i, 1);
+                            identifier = identifier.Replace("\0", "");
                         }
                     }
                     // Stays empty when the native read failed, giving false.
-                    if(identfier.StartsWith("TS"))
+                    if(identifier.StartsWith("TS"))
                     {
                         controllerName = "NVMECTL";
                         return true;

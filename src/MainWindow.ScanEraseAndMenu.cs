@@ -28,7 +28,7 @@ namespace SSDScopeApp
     public partial class MainWindow : Window
     {
         //scan disk
-        private void enbaleScanBtn(Boolean isEnable)
+        private void enableScanBtn(Boolean isEnable)
         {
             if (isEnable)
             {
@@ -68,7 +68,7 @@ namespace SSDScopeApp
                     step = 100;  //Quickly
                 else
                     step = 1;   //Detail
-                bool bSuccess = ScanwholeDisk(step);
+                bool bSuccess = ScanWholeDisk(step);
             }
             catch (System.Exception ex)
             {
@@ -80,7 +80,7 @@ namespace SSDScopeApp
         {
             scan_img.Visibility = System.Windows.Visibility.Visible;
             scan_gif.Visibility = System.Windows.Visibility.Collapsed;
-            enbaleScanBtn(true);
+            enableScanBtn(true);
             if (isStopScan)
             {
                 scanPerText.Text = "0%";
@@ -121,7 +121,7 @@ namespace SSDScopeApp
             scanPerText.Text = e.ProgressPercentage.ToString() + "%";
         }
 
-        public bool ScanwholeDisk(uint step)
+        public bool ScanWholeDisk(uint step)
         {
             string DiskNum;
 
@@ -465,8 +465,8 @@ namespace SSDScopeApp
             Assembly currentAssembly = Assembly.GetExecutingAssembly();
             string fullVersion = currentAssembly.GetName().Version.ToString();
             string version = fullVersion.Substring(0, fullVersion.LastIndexOf('.'));
-            string checkLatsZero = version.Substring(version.LastIndexOf('.') + 1);
-            if (int.Parse(checkLatsZero) == 0)
+            string checkLastZero = version.Substring(version.LastIndexOf('.') + 1);
+            if (int.Parse(checkLastZero) == 0)
             {
                 version = version.Substring(0, version.LastIndexOf('.'));
             }

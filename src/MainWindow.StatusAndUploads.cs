@@ -111,9 +111,9 @@ namespace SSDScopeApp {
         {
             try
             {
-                List<string> deviceNamList_support = new List<string>();
-                List<string> deviceNamList_notSupportTS = new List<string>();
-                List<string> deviceNamList_notSupportOther = new List<string>();
+                List<string> deviceNameList_support = new List<string>();
+                List<string> deviceNameList_notSupportTS = new List<string>();
+                List<string> deviceNameList_notSupportOther = new List<string>();
                 // The value holds three sections split by "(##)": supported models, unsupported
                 // maker models and other unsupported models. Names within a section are split by
                 // "(#)". The default "(##)(##)" gives three empty sections.
@@ -125,22 +125,22 @@ namespace SSDScopeApp {
                 // StringSplitOptions.None keeps empty sections, so "A(##)(##)X" yields "A", "" and
                 // "X". A stored value with fewer than two "(##)" makes one of the indexes below
                 // throw, and the catch then skips the whole update.
-                string[] catlistList = regValue_cmpt.Split(tokens1, StringSplitOptions.None);
+                string[] sectionList = regValue_cmpt.Split(tokens1, StringSplitOptions.None);
 
-                var tmparry = catlistList[0].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var item in tmparry)
+                var names = sectionList[0].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var item in names)
                 {
-                    deviceNamList_support.Add(item);
+                    deviceNameList_support.Add(item);
                 }
-                tmparry = catlistList[1].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var item in tmparry)
+                names = sectionList[1].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var item in names)
                 {
-                    deviceNamList_notSupportTS.Add(item);
+                    deviceNameList_notSupportTS.Add(item);
                 }
-                tmparry = catlistList[2].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var item in tmparry)
+                names = sectionList[2].Split(tokens2, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var item in names)
                 {
-                    deviceNamList_notSupportOther.Add(item);
+                    deviceNameList_notSupportOther.Add(item);
                 }
                 List<string> curDevNameList = new List<string>();
                 List<string> curTSDevNameList = new List<string>();
@@ -170,7 +170,7 @@ namespace SSDScopeApp {
                     // are appended and reported, so each model is sent once while it stays in the
                     // registry. Matching is case-sensitive.
                     bool isNew = false;
-                    foreach (var item2 in deviceNamList_support)
+                    foreach (var item2 in deviceNameList_support)
                     {
                         if (item1.Equals(item2))
                         {
@@ -180,7 +180,7 @@ namespace SSDScopeApp {
                     }
                     if (isNew == false)
                     {
-                        deviceNamList_support.Add(item1);
+                        deviceNameList_support.Add(item1);
 
                         // The Product value tells the three lists apart in the ProductSupport
                         // event.
@@ -193,7 +193,7 @@ namespace SSDScopeApp {
                 foreach (var item1 in curTSDevNameList)
                 {
                     bool isNew = false;
-                    foreach (var item2 in deviceNamList_notSupportTS)
+                    foreach (var item2 in deviceNameList_notSupportTS)
                     {
                         if (item1.Equals(item2))
                         {
@@ -203,7 +203,7 @@ namespace SSDScopeApp {
                     }
                     if (isNew == false)
                     {
-                        deviceNamList_notSupportTS.Add(item1);
+                        deviceNameList_notSupportTS.Add(item1);
 
                         globalValues.parameters.Add(EventParameter.Product, Product.NotSupportedGalvoniaModels);
                         globalValues.parameters.Add(EventParameter.Model, item1);
@@ -214,7 +214,7 @@ namespace SSDScopeApp {
                 foreach (var item1 in curOtherDevNameList)
                 {
                     bool isNew = false;
-                    foreach (var item2 in deviceNamList_notSupportOther)
+                    foreach (var item2 in deviceNameList_notSupportOther)
                     {
                         if (item1.Equals(item2))
                         {
@@ -224,7 +224,7 @@ namespace SSDScopeApp {
                     }
                     if (isNew == false)
                     {
-                        deviceNamList_notSupportOther.Add(item1);
+                        deviceNameList_notSupportOther.Add(item1);
 
                         globalValues.parameters.Add(EventParameter.Product, Product.NotSupportedOtherModels);
                         globalValues.parameters.Add(EventParameter.Model, item1);
@@ -238,24 +238,24 @@ namespace SSDScopeApp {
                 // Every section is written, even an empty one, so the saved value keeps the two
                 // "(##)" separators the reader above depends on. For example, supported A and B
                 // with nothing else gives "A(#)B(##)(##)".
-                foreach (var item in deviceNamList_support)
+                foreach (var item in deviceNameList_support)
                 {
                     regStr += item + "(#)";
                 }
                 // Drops the trailing "(#)", three characters, left by the loop.
-                if(deviceNamList_support.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
+                if(deviceNameList_support.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
                 regStr += "(##)";
-                foreach (var item in deviceNamList_notSupportTS)
+                foreach (var item in deviceNameList_notSupportTS)
                 {
                     regStr += item + "(#)";
                 }
-                if (deviceNamList_notSupportTS.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
+                if (deviceNameList_notSupportTS.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
                 regStr += "(##)";
-                foreach (var item in deviceNamList_notSupportOther)
+                foreach (var item in deviceNameList_notSupportOther)
                 {
                     regStr += item + "(#)";
                 }
-                if (deviceNamList_notSupportOther.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
+                if (deviceNameList_notSupportOther.Count != 0) regStr = regStr.Substring(0, regStr.Length - 3);
 
                 // This write happens only after all events are sent. If anything throws first,
                 // nothing is saved and the same models are reported again on the next run.

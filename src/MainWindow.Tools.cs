@@ -66,7 +66,7 @@ namespace SSDScopeApp
             scan_gif.Visibility = Visibility.Collapsed;
             scanPerText.Text = "0%";
             scanPerBar.Value = 0;
-            enbaleScanBtn(true);
+            enableScanBtn(true);
         }
 
         private void QuickBtn_Click(object sender, RoutedEventArgs e)
@@ -98,7 +98,7 @@ namespace SSDScopeApp
             scanComplete = false;
             scanError = string.Empty;
 
-            enbaleScanBtn(false);
+            enableScanBtn(false);
             System.Windows.Controls.Button scanBtn = isQuick ? quickBtn : fullBtn;
             System.Windows.Controls.Button otherBtn = isQuick ? fullBtn : quickBtn;
             scanBtn.Content = SSDScopeApp.Resources.Resources.stop;
@@ -134,7 +134,7 @@ namespace SSDScopeApp
             }
 
             globalValues.isOtherProcessing = true;
-            enbaleScanBtn(false);
+            enableScanBtn(false);
             SpeedTestBtn.IsEnabled = false;
             performance_img.Visibility = Visibility.Collapsed;
             performance_gif.Visibility = Visibility.Visible;
@@ -183,7 +183,7 @@ namespace SSDScopeApp
             performance_img.Visibility = Visibility.Visible;
             performance_gif.Visibility = Visibility.Collapsed;
             SpeedTestBtn.IsEnabled = true;
-            enbaleScanBtn(true);
+            enableScanBtn(true);
             globalValues.isOtherProcessing = false;
 
             if (e.Error != null)

@@ -436,7 +436,7 @@ namespace SSDScopeApp
             String modelName = string.Empty;
 
             UInt64 user_capacity_sector = 0;
-            string tempupdateStatus = string.Empty;
+            string remainLifeContent = string.Empty;
             string interfaceStr = string.Empty;
             string supportInterfaceStr = string.Empty;
 
@@ -569,13 +569,13 @@ namespace SSDScopeApp
             {
                 if (SmartList[i].id.ToUpper().Contains("A9") && SmartList[i].feature.ToUpper().Contains("REMAIN") && SmartList[i].feature.ToUpper().Contains("LIFE") && !string.IsNullOrEmpty(SmartList[i].content))
                 {
-                    tempupdateStatus = SmartList[i].content;
+                    remainLifeContent = SmartList[i].content;
 
-                    if (Convert.ToInt32(tempupdateStatus) < 0 || Convert.ToInt32(tempupdateStatus) > 100)
+                    if (Convert.ToInt32(remainLifeContent) < 0 || Convert.ToInt32(remainLifeContent) > 100)
                     {
                         // The clamped value is also written back into the SMART item, so the SMART
                         // view shows 0 as well.
-                        tempupdateStatus = SmartList[i].content = "0";
+                        remainLifeContent = SmartList[i].content = "0";
                     }
                 }
 
@@ -693,14 +693,14 @@ namespace SSDScopeApp
                     {
                         if (maxEraseItem == null) return false;
                         waferLimit = int.Parse(maxEraseItem.content);
-                        healthPercentage = Utilities.CountHealthPercentage(tempupdateStatus, strTemp, strAveEraseCnt, devInterface, waferLimit);
+                        healthPercentage = Utilities.CountHealthPercentage(remainLifeContent, strTemp, strAveEraseCnt, devInterface, waferLimit);
                     }
                     else
                         healthPercentage = 0f;
                 }
                 else
                 {
-                    healthPercentage = Utilities.CountHealthPercentage(tempupdateStatus, strTemp, strAveEraseCnt, devInterface, waferLimit);
+                    healthPercentage = Utilities.CountHealthPercentage(remainLifeContent, strTemp, strAveEraseCnt, devInterface, waferLimit);
                 }
 
                 // Any result outside 0..100 is shown as 0.
@@ -750,7 +750,7 @@ namespace SSDScopeApp
                 global_Current_Device.healthPercentage = healthPercentage;
                 // Failed parses leave these fields at their defaults.
                 if (int.TryParse(strValidSpareBlock, out int val)) global_Current_Device.validSpareBlock = val;
-                if (int.TryParse(strCurBadSpareCnt, out int ee)) global_Current_Device.currentBadSpareCnt = ee;
+                if (int.TryParse(strCurBadSpareCnt, out int curBadSpareCnt)) global_Current_Device.currentBadSpareCnt = curBadSpareCnt;
                 if (int.TryParse(strAveEraseCnt, out int eraseVal)) global_Current_Device.averageEraseCnt = eraseVal;
                 if (int.TryParse(strPowerCycle, out int powercycle)) global_Current_Device.powerCycle = powercycle;
                 global_Current_Device.maxLBA = user_capacity_sector;
