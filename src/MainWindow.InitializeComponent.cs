@@ -36,7 +36,6 @@ namespace SSDScopeApp
     using System.Xml.Serialization;
     using Microsoft.AppCenter.Analytics;
     using Microsoft.AppCenter;
-    using Microsoft.AppCenter.Crashes;
     using Application = System.Windows.Application;
     using MessageBox = System.Windows.MessageBox;
 
